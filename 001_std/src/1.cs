@@ -1,0 +1,276 @@
+using System;
+using System.Collections;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using Microsoft.VisualC;
+
+internal class _SWFastReportNet
+{
+	public unsafe XContext* m_pContext;
+	public unsafe _SWFastReportNet()
+	{
+		// m_Report is static, so every instance shares this one report; constructing a second
+		// bridge replaces the report the first was using.
+		m_Report = new SWFastReportNet.SWFastReport();
+		m_pContext = null;
+	}
+
+	public void Clear()
+	{
+		m_Report.Clear();
+	}
+
+	public unsafe void SetFileName(tWString* stFileName)
+	{
+		// The native wide string is copied into a managed string before the call, so the report
+		// keeps no pointer into native memory.
+		m_Report.SetFileName(new string(Module1.ajm(stFileName)));
+	}
+
+	public unsafe void AddDataSetForDesign(tWString* stDataSetName, tWString* stColumns)
+	{
+		m_Report.AddDataSetForDesign(new string(Module1.ajm(stDataSetName)), new string(Module1.ajm(stColumns)));
+	}
+
+	public void Show()
+	{
+		m_Report.Show();
+	}
+
+	public unsafe void Save(tWString* stFileName, int iExportFormatType)
+	{
+		m_Report.Save(new string(Module1.ajm(stFileName)), iExportFormatType);
+	}
+
+	public unsafe void Print(tWString* stPrinterName, int iCopies)
+	{
+		m_Report.Print(new string(Module1.ajm(stPrinterName)), iCopies);
+	}
+
+	public void Design()
+	{
+		m_Report.Design();
+	}
+
+	public static SWFastReportNet.SWFastReport m_Report = null;
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[MiscellaneousBits(64)]
+[DebugInfoInPDB]
+[NativeCppClass]
+internal struct tWString
+{
+	[SpecialName]
+	public static unsafe void CopyFrom(tWString* h, tWString* p)
+	{
+		Module1.ane(h, p);
+	}
+
+	[SpecialName]
+	public static unsafe void Release(tWString* h)
+	{
+		Module1.amb(h);
+	}
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[DebugInfoInPDB]
+[NativeCppClass]
+[MiscellaneousBits(64)]
+internal struct BStrWrapper
+{
+	[SpecialName]
+	public static unsafe void CopyFromAddRef(BStrWrapper* h, BStrWrapper* p)
+	{
+		int num = *(int*)p;
+		*(int*)h = num;
+		// A zero handle means there is no string, so the copy stays empty and no reference count
+		// is touched.
+		if (num != 0)
+		{
+			Module1.InterlockedIncrement(num + 8);
+		}
+	}
+
+	[SpecialName]
+	public static unsafe void ReleaseRef(BStrWrapper* h)
+	{
+		uint num = *(uint*)h;
+		if (num != 0)
+		{
+			Module1.wg(num);
+			*(int*)h = 0;
+		}
+	}
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 68)]
+[UnsafeValueType]
+[NativeCppClass]
+[DebugInfoInPDB]
+[MiscellaneousBits(64)]
+internal struct tDataBox
+{
+	[SpecialName]
+	public static unsafe void CopyFrom(tDataBox* h, tDataBox* p)
+	{
+		Module1.all(h, p);
+	}
+
+	[SpecialName]
+	public static unsafe void Release(tDataBox* h)
+	{
+		Module1.alm(h);
+	}
+}
+
+namespace std
+{
+[MiscellaneousBits(64)]
+[DebugInfoInPDB]
+[NativeCppClass]
+internal struct ValueSlotA
+{
+	[SpecialName]
+	public static unsafe void CopyFrom(ValueSlotA* h, ValueSlotA* p)
+	{
+	}
+}
+
+[DebugInfoInPDB]
+[NativeCppClass]
+[MiscellaneousBits(64)]
+internal struct ValueSlotB
+{
+	[SpecialName]
+	public static unsafe void CopyFrom(ValueSlotB* h, ValueSlotB* p)
+	{
+	}
+}
+
+[DebugInfoInPDB]
+[MiscellaneousBits(64)]
+[NativeCppClass]
+internal struct ValueSlotC
+{
+	[SpecialName]
+	public static unsafe void CopyFrom(ValueSlotC* h, ValueSlotC* p)
+	{
+	}
+}
+
+[DebugInfoInPDB]
+[NativeCppClass]
+[MiscellaneousBits(64)]
+internal struct ValueSlotD
+{
+	[SpecialName]
+	public static unsafe void CopyFrom(ValueSlotD* h, ValueSlotD* p)
+	{
+	}
+}
+
+[MiscellaneousBits(64)]
+[DebugInfoInPDB]
+[NativeCppClass]
+internal struct ValueSlotE
+{
+	[SpecialName]
+	public static unsafe void CopyFrom(ValueSlotE* h, ValueSlotE* p)
+	{
+	}
+}
+}
+
+namespace b
+{
+internal class ModuleUninitializer : System.Collections.Stack
+{
+	[System.Security.SecuritySafeCritical]
+	internal void AddHandler(EventHandler handler)
+	{
+		bool lockTaken = false;
+		System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
+		try
+		{
+			System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
+			// lockTaken is set only once the monitor is really held, so the finally block releases
+			// it only in that case, even if Enter is interrupted.
+			System.Threading.Monitor.Enter(@lock, ref lockTaken);
+			// The handler is prepared ahead of time so it can be invoked during unload without
+			// needing to be compiled at that point.
+			System.Runtime.CompilerServices.RuntimeHelpers.PrepareDelegate(handler);
+			Push(handler);
+		}
+		finally
+		{
+			if (lockTaken)
+			{
+				System.Threading.Monitor.Exit(@lock);
+			}
+		}
+	}
+
+	[System.Security.SecurityCritical]
+	static ModuleUninitializer()
+	{
+		@lock = new object();
+		_ModuleUninitializer = new ModuleUninitializer();
+	}
+
+	private static object @lock;
+
+	internal static ModuleUninitializer _ModuleUninitializer;
+
+	[System.Security.SecuritySafeCritical]
+	private ModuleUninitializer()
+	{
+		EventHandler value = SingletonDomainUnload;
+		// Subscribing to both DomainUnload and ProcessExit ensures the handlers run however the
+		// runtime shuts down.
+		System.AppDomain.CurrentDomain.DomainUnload += value;
+		System.AppDomain.CurrentDomain.ProcessExit += value;
+	}
+
+	[System.Runtime.ConstrainedExecution.PrePrepareMethod]
+	[System.Security.SecurityCritical]
+	private void SingletonDomainUnload(object source, EventArgs arguments)
+	{
+		bool lockTaken = false;
+		System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
+		try
+		{
+			System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
+			// Handlers run while holding the same lock AddHandler takes, so a handler that
+			// registers another handler on a different thread would wait until this loop finishes.
+			System.Threading.Monitor.Enter(@lock, ref lockTaken);
+			IEnumerator enumerator = GetEnumerator();
+			try
+			{
+				// Stack enumeration yields items last-pushed first, so handlers run in reverse
+				// order of registration.
+				while (enumerator.MoveNext())
+				{
+					((EventHandler)enumerator.Current).Invoke(source, arguments);
+				}
+			}
+			finally
+			{
+				IDisposable disposable = enumerator as IDisposable;
+				if (disposable != null)
+				{
+					disposable.Dispose();
+				}
+			}
+		}
+		finally
+		{
+			if (lockTaken)
+			{
+				System.Threading.Monitor.Exit(@lock);
+			}
+		}
+	}
+}
+}

@@ -1,0 +1,1781 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+
+
+//----------------------------------------------------------------------------------------------
+internal partial class Module1
+{
+    [FixedAddressValueType]
+    internal static int uninitialized;
+
+    [FixedAddressValueType]
+    internal static d.Progress.State perAppDomainState;
+
+    [FixedAddressValueType]
+    internal static bool isDefaultDomain;
+
+    [FixedAddressValueType]
+    internal static d.Progress.State nativeState;
+
+    [FixedAddressValueType]
+    internal static int initialized;
+
+    [FixedAddressValueType]
+    internal static d.Progress.State vtablesState;
+
+    [FixedAddressValueType]
+    internal static d.Progress.State perProcessState;
+
+    [FixedAddressValueType]
+    internal static uint __exit_list_size_app_domain;
+
+    [FixedAddressValueType]
+    internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+
+    [FixedAddressValueType]
+    internal static unsafe delegate*<void>* __onexitend_app_domain;
+
+    [FixedAddressValueType]
+    internal static unsafe void* lockHandle;
+
+    [FixedAddressValueType]
+    internal static int lockRefCount = 0;
+
+    [DllImport("KERNEL32.dll")]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* DecodePointer(void* Ptr);
+
+    [DllImport("MSVCR100.dll", CallingConvention = CallingConvention.Cdecl)]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* _encoded_null();
+
+    [DllImport("KERNEL32.dll")]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SuppressUnmanagedCodeSecurity]
+    [SecurityCritical]
+    public static extern unsafe void* EncodePointer(void* Ptr);
+
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe sbyte* xl(tAString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe sbyte* xm(tAString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe char* xn(tWString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe char* xo(tWString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tDecimal* xp(tDecimal* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tDecimal* xp(tDecimal* p0, int p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tDecimal* xp(tDecimal* p0, double p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void xq(tDecimal* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void xr(tErrorHandler* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tDateTime* xs(tDateTime* p0, int p1, int p2);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void xt(tDateTime* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint Pos(sbyte p0, tAString* p1, uint p2);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint Pos(sbyte* p0, tAString* p1, uint p2);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* @new(uint p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* LocalFree(void* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int fclose(_iobuf* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int HMS2Time(uint p0, uint p1, uint p2);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe XPosObject* xu(XPosObject* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool xv(XPosObject* p0, tWString* p1, int* p2);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool xv(XPosObject* p0, tWString* p1, tWString* p2);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool xw(XPosObject* p0, tWString* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool xx(XPosObject* p0, int* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* xy(XPosObject* p0, tWString* p1, tWString* p2);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void xz(XPosObject* p0, int p1, tWString* p2);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int ya(tWString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int WStrCmp(tWString* p0, tWString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tAString* Sub(tAString* p0, tAString* p1, uint p2, uint p3);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tAString* yb(tAString* p0, tAString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tAString* yb(tAString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void yc(tAString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void yd(tAString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tAString* ye(tAString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tAString* yf(tAString* p0, tAString* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe XFRObject* yg(XFRObject* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool yh(XFRObject* p0, tWString* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool yi(XFRObject* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool yj(XFRObject* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool yk(XFRObject* p0, XFRObject.XFRCheckType p1, tWString* p2, tWString* p3, tWString* p4, tWString* p5, tWString* p6);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool yl(XFRObject* p0, tWString* p1, tWString* p2, tWString* p3, tDecimal* p4, tDecimal* p5, int p6, int p7, int p8, tWString* p9, int p10, tWString* p11, tWString* p12, tWString* p13);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool ym(XFRObject* p0, tWString* p1, tDecimal* p2, int p3);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool yn(XFRObject* p0, tWString* p1, tDecimal* p2, int p3);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool yo(XFRObject* p0, tDecimal* p1, tDecimal* p2, tDecimal* p3, tDecimal* p4, tDecimal* p5, tDecimal* p6, tDecimal* p7, tWString* p8, tWString* p9, tDateTime* p10, tDecimal* p11, tWString* p12);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool yp(XFRObject* p0, tWString* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool yq(XFRObject* p0, tDecimal* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool yr(XFRObject* p0, tDecimal* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void ys(XFRObject* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tAString* yt(XFRObject* p0, tAString* p1, tWString* p2, int* p3);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void yu(XFRObject* p0, tWString* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _com_issue_error(int p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void delete(void* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void yv(void* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe _iobuf* fopen(sbyte* p0, sbyte* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int DMY2Date(uint p0, uint p1, uint p2);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* yw(tErrorHandler* p0, tWString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void yx(tErrorHandler* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int DecCmp(tDecimal* p0, tDecimal* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe sbyte* fgets(sbyte* p0, int p1, _iobuf* p2);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* Trim(tWString* p0, tWString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tAString* Trim(tAString* p0, tAString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* yy(tDecimal* p0, tWString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe double yz(tDecimal* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tDecimal* za(tDecimal* p0, tDecimal* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int atoi(sbyte* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe sbyte* strstr(sbyte* p0, sbyte* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, char* p2, tWString* p3);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, char* p3);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, tWString* p3);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0, uint p1, sbyte* p2, uint p3);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0, sbyte* p1, uint p2);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0, tAString* p1, uint p2);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0, char* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0, tWString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zz(tWString* p0, tWString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void zc(tWString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void zd(tWString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int ze(tWString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tAString* zf(tWString* p0, tAString* p1, uint p2);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zg(tWString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zh(tWString* p0, tWString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* aaa(tWString* p0, tWString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zi(tWString* p0, char* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zi(tWString* p0, tWString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void zj(tDateTime* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool zk(tDateTime* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int __CxxQueryExceptionSize();
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int __CxxDetectRethrow(void* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void zl(_CashControlInterfaceObject* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tDecimal* zm(XFRObject* p0, tDecimal* p1, tDecimal* p2, XFRObject.XFRVatType p3);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tDecimal* zn(XFRObject* p0, tDecimal* p1, tDecimal* p2, XFRObject.XFRVatType p3);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool zo(XFRObject* p0, XFRObject.XFRCheckType p1, XFRObject.XFRTaxationType p2, tDecimal* p3, tDecimal* p4, tDecimal* p5, tDecimal* p6, tDecimal* p7, tDecimal* p8, tDecimal* p9, tDecimal* p10, tDecimal* p11, tDecimal* p12, tDecimal* p13, [MarshalAs(UnmanagedType.U1)] bool p14, [MarshalAs(UnmanagedType.U1)] bool p15, tWString* p16, tDateTime* p17);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void zp(XPrinterObject* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tDecimal* ot(tDecimal* p0, tDecimal* p1, tDecimal* p2);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tDecimal* zq(tDecimal* p0, tDecimal* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void Date2DMY(int p0, uint* p1, uint* p2, uint* p3);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0, uint p1, char* p2);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void zr(XCashControlObject* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe std.exception* zs(std.exception* p0, std.exception* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe std.exception* zs(std.exception* p0, sbyte** p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void zt(std.exception* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* Sub(tWString* p0, tWString* p1, uint p2, uint p3);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, [MarshalAs(UnmanagedType.U2)] char p3);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* zu(tWString* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int _wtoi(char* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe tWString* FExt(tWString* p0, tWString* p1);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void zv(sbyte* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* _getFiberPtrId();
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _amsg_exit(int p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void __security_init_cookie();
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void Sleep(uint p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _cexit();
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+
+    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void terminate();
+
+
+    internal static unsafe void RegisterExitCallback()
+    {
+        _atexit_m((delegate*<void>)(&op));
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    internal static unsafe uint Len(tAString* S)
+    {
+        // The first 32-bit word of the string block holds its length. No null check is made, so S
+        // must be valid.
+        return (uint)(*(int*)S);
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    internal static unsafe uint Len(tWString* S)
+    {
+        return (uint)(*(int*)S);
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool DecimalNotEqual(tDecimal* left, tDecimal* right)
+    {
+        int result;
+        // DecCmp returns 0 when equal, a negative value when left is smaller, and a positive value
+        // when left is larger.
+        if (DecCmp(left, right) == 0)
+        {
+            result = 0;
+        }
+        else
+        {
+            result = 1;
+        }
+        return (byte)result != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool DecimalLess(tDecimal* left, tDecimal* right)
+    {
+        return (byte)(DecCmp(left, right) < 0 ? 1 : 0) != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Atol10OpenPort(XPosAtol10* pos, tWString* stPortName, int iBaudRate)
+    {
+        return pe(pos, ya(stPortName), iBaudRate);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Atol10OpenLogical(XPosAtol10* pos, uint iLogicalNumber)
+    {
+        // iLogicalNumber is ignored, and the open goes through pg with no arguments.
+        return pg(pos);
+    }
+
+    internal static unsafe uint Atol10GetModelFlags(XPosAtol10* pos)
+    {
+        return 0u;
+    }
+
+    internal static unsafe uint Atol10GetLineWidth(XPosAtol10* pos)
+    {
+        return 0u;
+    }
+
+    internal static unsafe int Atol10NotSupportedValue(XPosAtol10* pos)
+    {
+        // ys is called on the object and 0 is returned as the placeholder value. Callers cannot
+        // tell this 0 from a real value without checking the object's state.
+        ys((XFRObject*)pos);
+        return 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Atol10IsReady(XPosAtol10* pos)
+    {
+        return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Atol10ContinuePrint(XPosAtol10* pos)
+    {
+        // ys is called and false is returned because this operation is not supported on Atol10.
+        // The same pattern is used by the other unsupported Atol10 and FP510 operations.
+        ys((XFRObject*)pos);
+        return false;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Atol10EjectDocument(XPosAtol10* pos, [MarshalAs(UnmanagedType.U1)] bool bSlip)
+    {
+        ys((XFRObject*)pos);
+        return false;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Atol10PrintHeaderLines(XPosAtol10* pos, int FirstLineNumber, int LastLineNumber)
+    {
+        ys((XFRObject*)pos);
+        return false;
+    }
+
+    internal static unsafe int Atol10CheckConnection(XPosAtol10* pos)
+    {
+        int connected;
+        // Connection is checked by reopening through pg. The result is 1 when connected and 0 when
+        // not.
+        if (pg(pos))
+        {
+            connected = 1;
+        }
+        else
+        {
+            connected = 0;
+        }
+        return connected;
+    }
+
+    internal static unsafe XFRObject* CreatePosAtol10()
+    {
+        // The object is constructed in 288 bytes from @new. If pb throws, the finally frees the
+        // raw block. A null allocation returns null without constructing anything.
+        XPosAtol10* memory = (XPosAtol10*)@new(288u);
+        bool constructed = false;
+        XPosAtol10* pos = null;
+        try
+        {
+            if (memory != null)
+            {
+                pos = pb(memory);
+            }
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete((void*)memory);
+            }
+        }
+        return (XFRObject*)pos;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe void FreeAtol10Handle(aw* root)
+    {
+        // The first 32-bit word of root holds a GCHandle value. Free releases it, and zeroing the
+        // slot marks it as released.
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    internal static unsafe XAtol10Net GetAtol10Net(aw* root)
+    {
+        // Returns the object behind the stored handle. The cast throws InvalidCastException if the
+        // target is of another type.
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (XAtol10Net)handle.Target;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    internal static unsafe XAtol10Net GetAtol10NetConst(aw* root)
+    {
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (XAtol10Net)handle.Target;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    internal static unsafe void delete(void* memory, void* place)
+    {
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    internal static double abs(double _X)
+    {
+        return Math.Abs(_X);
+    }
+
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool DecimalGreater(tDecimal* left, tDecimal* right)
+    {
+        return (byte)(DecCmp(left, right) > 0 ? 1 : 0) != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Fp510OpenDevice(XPosFP510* pos, tWString* stDevID)
+    {
+        *((sbyte*)((byte*)pos + 272)) = 0;
+        // yh resolves the device id first. On failure the method returns false before rn is
+        // called.
+        if (!yh((XFRObject*)pos, stDevID))
+        {
+            return false;
+        }
+        // The port and baud rate are read from byte offsets 112 and 132, which yh has just filled
+        // in. The result of rn is kept in the opened flag.
+        byte opened = (byte)(rn(pos, *(int*)((byte*)pos + 112), *(int*)((byte*)pos + 132)) ? 1 : 0);
+        *((byte*)((byte*)pos + 272)) = opened;
+        return opened != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Fp510OpenPort(XPosFP510* pos, tWString* stPortName, int iBaudRate)
+    {
+        return rn(pos, ya(stPortName), iBaudRate);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Fp510OpenLogical(XPosFP510* pos, uint iLogicalNumber)
+    {
+        // iLogicalNumber is ignored, and the open goes through rp with no arguments.
+        return rp(pos);
+    }
+
+    internal static unsafe uint Fp510GetModelFlags(XPosFP510* pos)
+    {
+        return 0u;
+    }
+
+    internal static unsafe uint Fp510GetLineWidth(XPosFP510* pos)
+    {
+        // The FP510 line width is reported as 48 characters, while Atol10 reports 0.
+        return 48u;
+    }
+
+    internal static unsafe int Fp510NotSupportedValue(XPosFP510* pos)
+    {
+        ys((XFRObject*)pos);
+        return 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Fp510IsReady(XPosFP510* pos)
+    {
+        return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Fp510ContinuePrint(XPosFP510* pos)
+    {
+        ys((XFRObject*)pos);
+        return false;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Fp510EjectDocument(XPosFP510* pos, [MarshalAs(UnmanagedType.U1)] bool bSlip)
+    {
+        ys((XFRObject*)pos);
+        return false;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Fp510PrintHeaderLines(XPosFP510* pos, int FirstLineNumber, int LastLineNumber)
+    {
+        ys((XFRObject*)pos);
+        return false;
+    }
+
+    internal static unsafe XFRObject* CreatePosFP510FN()
+    {
+        // The FP510 object uses 280 bytes, which must match what rk expects. The memory is freed
+        // only when construction throws.
+        XPosFP510* memory = (XPosFP510*)@new(280u);
+        bool constructed = false;
+        XPosFP510* pos = null;
+        try
+        {
+            if (memory != null)
+            {
+                pos = rk(memory);
+            }
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete((void*)memory);
+            }
+        }
+        return (XFRObject*)pos;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeEcrHandle(db* root)
+    {
+        // Frees the FP510 handle stored in the first word and then clears that word.
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    internal static unsafe XEcrFP510 GetEcr(db* root)
+    {
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (XEcrFP510)handle.Target;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    internal static unsafe XEcrFP510 GetEcrConst(db* root)
+    {
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (XEcrFP510)handle.Target;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool RegexIsMatched(tWString* stLine, tWString* stPattern)
+    {
+        int matched;
+        // Both strings are copied into managed strings and passed to Regex.Match. An invalid
+        // pattern throws ArgumentException. A match anywhere in the line counts, since the pattern
+        // is not anchored.
+        if (!Regex.Match(new string(xo(stLine)), new string(xo(stPattern))).Success)
+        {
+            matched = 0;
+        }
+        else
+        {
+            matched = 1;
+        }
+        bool result = matched != 0;
+        return result;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreePrintImageHandle(di* root)
+    {
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    internal static unsafe XPrintImage GetPrintImage(di* root)
+    {
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (XPrintImage)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreePrintFileHandle(dj* root)
+    {
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    internal static unsafe XPrintFile GetPrintFile(dj* root)
+    {
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (XPrintFile)handle.Target;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeSerialPortHandle(dl* root)
+    {
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    internal static unsafe XSerialPort GetSerialPort(dl* root)
+    {
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (XSerialPort)handle.Target;
+    }
+
+
+    internal static unsafe void DestroyPair(std.dm* pair)
+    {
+        zc((tWString*)((byte*)pair + 4));
+    }
+
+    internal static unsafe std.dn* GetBegin(std.dk* tree, std.dn* result)
+    {
+        *(int*)result = *(int*)((byte*)tree + 4);
+        return result;
+    }
+
+    internal static unsafe void EraseSubtree(std.dk* tree, std.dp._Node* _Rootnode)
+    {
+        std.dp._Node* node = _Rootnode;
+        // A node whose flag at offset 33 is nonzero is the nil sentinel, so recursion stops there.
+        // Only the left chain is walked iteratively, while right subtrees are erased recursively.
+        if (*((sbyte*)((byte*)_Rootnode + 33)) == 0)
+        {
+            std.dk* allocator = (std.dk*)((byte*)tree + 13);
+            do
+            {
+                // The right subtree is erased before the node is freed. The left link is read
+                // before the delete because the node memory is no longer valid afterwards.
+                EraseSubtree(tree, *(std.dp._Node**)((byte*)node + 8));
+                node = *(std.dp._Node**)node;
+                // Destroys the string value at offset 16, which is the value pair at offset 12
+                // plus 4, before the node memory is released.
+                DestroyValue((std.dt*)allocator, (std.dm*)((byte*)_Rootnode + 12));
+                delete((void*)_Rootnode);
+                _Rootnode = node;
+            }
+            while (*((sbyte*)((byte*)node + 33)) == 0);
+        }
+    }
+
+    internal static unsafe std.dp._Node** RightmostLink(std.dk* tree)
+    {
+        // The head node is stored at offset 4 of the tree. Its right link at offset 8 holds the
+        // rightmost node, and its parent link at offset 4 holds the root.
+        return (std.dp._Node**)(*(byte**)((byte*)tree + 4) + 8);
+    }
+
+    internal static unsafe std.dp._Node** RootLink(std.dk* tree)
+    {
+        return (std.dp._Node**)(*(byte**)((byte*)tree + 4) + 4);
+    }
+
+    internal static unsafe int* NodeKey(std.dp._Node* _Pnode)
+    {
+        return (int*)((byte*)_Pnode + 12);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool KeyLess(std.da* comparer, int* _Left, int* _Right)
+    {
+        // Keys are ordered by plain signed int comparison.
+        return (byte)(*_Left < *_Right ? 1 : 0) != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IteratorEquals(std.dh* iterator, std.dh* _Right)
+    {
+        return (byte)(*(int*)iterator == *(int*)_Right ? 1 : 0) != 0;
+    }
+
+    internal static unsafe std.dp._Node* IteratorNode(std.dr* iterator)
+    {
+        return *(std.dp._Node**)iterator;
+    }
+
+    internal static unsafe sbyte* IsNilFlag(std.dp._Node* _Pnode)
+    {
+        return (sbyte*)((byte*)_Pnode + 33);
+    }
+
+    internal static unsafe std.dp._Node** LeftLink(std.dp._Node* _Pnode)
+    {
+        return (std.dp._Node**)_Pnode;
+    }
+
+    internal static unsafe std.dp._Node** ParentLink(std.dp._Node* _Pnode)
+    {
+        return (std.dp._Node**)((byte*)_Pnode + 4);
+    }
+
+    internal static unsafe std.dp._Node** RightLink(std.dp._Node* _Pnode)
+    {
+        return (std.dp._Node**)((byte*)_Pnode + 8);
+    }
+
+    internal static unsafe void DeallocateNode(std.ds* allocator, std.dp._Node* _Ptr, uint count)
+    {
+        delete((void*)_Ptr);
+    }
+
+    internal static unsafe void DestroyValue(std.dt* _Alval, std.dm* _Pdest)
+    {
+        zc((tWString*)((byte*)_Pdest + 4));
+    }
+
+    internal static unsafe int* PairKey(std.dm* _Val)
+    {
+        return (int*)_Val;
+    }
+
+    internal static unsafe std.dh* Increment(std.dh* iterator)
+    {
+        vc((std.dr*)iterator);
+        return iterator;
+    }
+
+    internal static unsafe std.dh* Decrement(std.dh* iterator)
+    {
+        vd((std.dr*)iterator);
+        return iterator;
+    }
+
+    internal static unsafe sbyte* NodeColor(std.dp._Node* _Pnode)
+    {
+        return (sbyte*)((byte*)_Pnode + 32);
+    }
+
+    internal static unsafe void ConstructPair(std.dt* _Alval, std.dm* _Pdest, std.dm* _Src)
+    {
+        std.dm* place = _Pdest;
+        bool constructed = false;
+        try
+        {
+            // A null destination is skipped but still counts as constructed. If the string copy
+            // throws, the placement delete, which does nothing, runs.
+            if (_Pdest != null)
+            {
+                *(int*)_Pdest = *(int*)_Src;
+                zb((tWString*)((byte*)_Pdest + 4), (tWString*)((byte*)_Src + 4));
+            }
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete((void*)place, (void*)_Pdest);
+            }
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsSafeForManagedCode()
+    {
+        // uint.MaxValue marks a reason that was never set. When neither reason is set, or the
+        // vcclrit reason is set, managed code is allowed. Otherwise it is refused during DllMain
+        // attach (1) and detach (0).
+        bool dllMainReasonSet = __native_dllmain_reason != uint.MaxValue;
+        if (!dllMainReasonSet)
+        {
+            return true;
+        }
+        if (__native_vcclrit_reason != uint.MaxValue)
+        {
+            return true;
+        }
+        return __native_dllmain_reason != 1u && __native_dllmain_reason != 0u;
+    }
+
+    internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
+    {
+        throw new d.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage)
+    {
+        throw new d.ModuleLoadException(errorMessage);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
+    {
+        throw new d.ModuleLoadException(errorMessage, innerException);
+    }
+
+    internal static void RegisterModuleUninitializer(EventHandler handler)
+    {
+        d.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    internal static unsafe Guid ToGuid(_GUID* guid)
+    {
+        // The GUID is rebuilt field by field: the first 4-byte field, two 2-byte fields, and then
+        // 8 single bytes.
+        Guid result = new Guid((uint)(*(int*)guid), *(ushort*)((byte*)guid + 4), *(ushort*)((byte*)guid + 6), *(byte*)((byte*)guid + 8), *(byte*)((byte*)guid + 9), *(byte*)((byte*)guid + 10), *(byte*)((byte*)guid + 11), *(byte*)((byte*)guid + 12), *(byte*)((byte*)guid + 13), *(byte*)((byte*)guid + 14), *(byte*)((byte*)guid + 15));
+        return result;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    internal static unsafe int DefaultDomainCallback(void* cookie)
+    {
+        GC.KeepAlive(int.MaxValue);
+        return 0;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsInitializationNeeded()
+    {
+        // Returns true when the module is not yet initialized for its mode. The second branch also
+        // needs the native startup state to be 0, meaning not started.
+        return (vp() && !nt) || (vq() && !nv && (int)__native_startup_state == 0);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool GetStartupFlag()
+    {
+        return nu;
+    }
+
+    internal static void ResetInitialized()
+    {
+        initialized = 0;
+    }
+
+    internal static void ResetUninitialized()
+    {
+        uninitialized = 0;
+    }
+
+    internal static void ResetIsDefaultDomain()
+    {
+        isDefaultDomain = false;
+    }
+
+    internal static void ResetVtablesState()
+    {
+        vtablesState = (d.Progress.State)0;
+    }
+
+    internal static void ResetNativeState()
+    {
+        nativeState = (d.Progress.State)0;
+    }
+
+    internal static void ResetPerProcessState()
+    {
+        perProcessState = (d.Progress.State)0;
+    }
+
+    internal static void ResetPerAppDomainState()
+    {
+        perAppDomainState = (d.Progress.State)0;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    internal static unsafe void InitializeDefaultAppDomain(d.LanguageSupport* support)
+    {
+        SetHandleTarget((dw*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        vt();
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void InitializeUninitializer(d.LanguageSupport* support)
+    {
+        SetHandleTarget((dw*)support, "The C++ module failed to load during registration for the unload events.\n");
+        RegisterModuleUninitializer(DomainUnload);
+    }
+
+    [SecurityCritical]
+    internal static void AppExitCallback()
+    {
+        _app_exit_callback();
+    }
+
+    [SecurityCritical]
+    internal static unsafe int ExitDefaultDomain(void* cookie)
+    {
+        _exit_callback();
+        nt = false;
+        // The C runtime is torn down only if this module started it, and nz is cleared so the
+        // teardown cannot run twice.
+        if (nz)
+        {
+            _cexit();
+            __native_startup_state = (__enative_startup_state)0;
+            nz = false;
+        }
+        nv = false;
+        return 0;
+    }
+
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [PrePrepareMethod]
+    internal static void DomainUnload(object source, EventArgs arguments)
+    {
+        // The Exchange makes teardown run at most once per domain, even if unload is signalled
+        // again. A domain that never finished initialization does nothing here.
+        if (initialized != 0 && Interlocked.Exchange(ref uninitialized, 1) == 0)
+        {
+            // nw counts live domains. Only the domain that brings it to zero runs the process-wide
+            // step wk.
+            bool lastDomain = Interlocked.Decrement(ref nw) == 0;
+            AppExitCallback();
+            if (lastDomain)
+            {
+                wk();
+            }
+        }
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void Cleanup(d.LanguageSupport* support, Exception innerException)
+    {
+        try
+        {
+            bool lastDomain = Interlocked.Decrement(ref nw) == 0;
+            AppExitCallback();
+            if (lastDomain)
+            {
+                wk();
+            }
+        }
+        catch (Exception nestedException)
+        {
+            // An error during cleanup is wrapped together with the original one so that neither is
+            // lost.
+            ThrowNestedModuleLoadException(innerException, nestedException);
+        }
+    }
+
+    [SecurityCritical]
+    internal static unsafe d.LanguageSupport* ConstructLanguageSupport(d.LanguageSupport* support)
+    {
+        AllocHandle((dw*)support);
+        return support;
+    }
+
+    [SecurityCritical]
+    internal static unsafe void DestroyLanguageSupport(d.LanguageSupport* support)
+    {
+        FreeHandle((dw*)support);
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [DebuggerStepThrough]
+    internal static unsafe void Initialize(d.LanguageSupport* support)
+    {
+        // The increment sits in a constrained finally so that a thread abort cannot land between
+        // counting and setting counted. Cleanup then decrements only what was actually counted.
+        bool counted = false;
+        RuntimeHelpers.PrepareConstrainedRegions();
+        try
+        {
+            SetHandleTarget((dw*)support, "The C++ module failed to load.\n");
+            RuntimeHelpers.PrepareConstrainedRegions();
+            try
+            {
+            }
+            finally
+            {
+                Interlocked.Increment(ref nw);
+                counted = true;
+            }
+            wh(support);
+        }
+        catch (Exception ex)
+        {
+            // Cleanup is skipped when the count was never taken, because it would otherwise push
+            // nw below its true value.
+            if (counted)
+            {
+                Cleanup(support, ex);
+            }
+            // The handle target holds the message of the last stage that was entered, so the
+            // thrown message names where loading failed.
+            ThrowModuleLoadException(GetHandleTarget((dw*)support), ex);
+        }
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    [DebuggerStepThrough]
+    internal static unsafe dw* AllocHandle(dw* root)
+    {
+        // Allocates an empty normal handle and stores it as a 32-bit int in the first word of
+        // root. This layout assumes a 32-bit process, and the Get and Set helpers read it back the
+        // same way.
+        IntPtr handle = (nint)GCHandle.Alloc(null);
+        *(int*)root = handle.ToInt32();
+        return root;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeHandle(dw* root)
+    {
+        // Frees the handle and then zeroes the slot, so the stored value is not reused as a freed
+        // handle.
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe dw* SetHandleTarget(dw* root, string t)
+    {
+        // Replaces the handle's target in place, and the root keeps the same handle value.
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Target = t;
+        return root;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecuritySafeCritical]
+    internal static unsafe string GetHandleTarget(dw* root)
+    {
+        nint handlePtr = new IntPtr(*(int*)root);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (string)handle.Target;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe ValueType GetLockHandle()
+    {
+        // A null lockHandle yields null instead of a boxed GCHandle.
+        if (lockHandle != null)
+        {
+            nint handlePtr = new IntPtr(lockHandle);
+            return (ValueType)GCHandle.FromIntPtr(handlePtr);
+        }
+        return null;
+    }
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void SetLockObject(object value)
+    {
+        // The raw handle is cleared before wx stores the new object.
+        lockHandle = null;
+        wx(value);
+    }
+
+    [SecuritySafeCritical]
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsLockCreated()
+    {
+        int created;
+        if (wy() == null)
+        {
+            created = 0;
+        }
+        else
+        {
+            created = 1;
+        }
+        return (byte)created != 0;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void AddLockRef()
+    {
+        // Creates the lock object on first use and restarts the count, so each InitializeLock must
+        // be paired with one FinalizeLock.
+        if (!IsLockCreated())
+        {
+            SetLockObject(new object());
+            lockRefCount = 0;
+        }
+        lockRefCount = lockRefCount + 1;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void ReleaseLockRef()
+    {
+        lockRefCount = lockRefCount - 1;
+        // When the count reaches zero the lock is released through wz. A further release without a
+        // matching add drives the count negative.
+        if (lockRefCount == 0)
+        {
+            wz();
+        }
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void EnterLock()
+    {
+        Monitor.Enter(wy());
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void ExitLock()
+    {
+        Monitor.Exit(wy());
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryEnterLock()
+    {
+        bool entered = false;
+        // When no lock exists this neither enters nor throws and returns false. _atexit_helper
+        // then skips registration.
+        if (IsLockCreated())
+        {
+            EnterLock();
+            entered = true;
+        }
+        return entered;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryExitLock()
+    {
+        bool exited = false;
+        if (IsLockCreated())
+        {
+            ExitLock();
+            exited = true;
+        }
+        return exited;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool InitializeLock()
+    {
+        AddLockRef();
+        return IsLockCreated();
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void FinalizeLock()
+    {
+        ReleaseLockRef();
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
+    {
+        // Registers func in the encoded exit table under the module lock. Returns 0 on success and
+        // -1 when func is null, the lock is not created, or memory runs out. On any failure the
+        // table and its size are left as they were.
+        delegate*<void> registered = null;
+        if (func == null)
+        {
+            return -1;
+        }
+        if (TryEnterLock())
+        {
+            try
+            {
+                try
+                {
+                    delegate*<void>* begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
+                    delegate*<void>* end = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+                    int usedBytes = (int)((byte*)end - (byte*)begin);
+                    // Grows the table once the used slots reach the capacity minus one. The size
+                    // counts slots of 4 bytes each, so usedBytes >> 2 is the used slot count. For
+                    // example, with size 32 the table grows when 31 slots are used.
+                    if (*__pexit_list_size - 1 < (uint)usedBytes >> 2)
+                    {
+                        try
+                        {
+                            // Doubles the byte size up to a cap of 2048 extra bytes. For 32 slots,
+                            // 128 bytes grow to 256 and the slot count becomes 64. At 512 slots or
+                            // more, each step adds 512 slots.
+                            uint currentBytes = *__pexit_list_size * 4;
+                            uint growBytes = currentBytes < 2048u ? currentBytes : 2048u;
+                            // The sum is cast to int, so a table larger than int.MaxValue bytes
+                            // would overflow. At 4 bytes per slot that needs over 500 million
+                            // entries.
+                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(currentBytes + growBytes)));
+                            // end must be rebuilt from the new base using the saved byte offset,
+                            // because ReAllocHGlobal may move the block.
+                            end = (delegate*<void>*)((byte*)grown.ToPointer() + usedBytes);
+                            begin = (delegate*<void>*)grown.ToPointer();
+                            uint size = *__pexit_list_size;
+                            *__pexit_list_size = size + (512u < size ? 512u : size);
+                        }
+                        catch (OutOfMemoryException)
+                        {
+                            // If the large growth fails, only 8 bytes are added, but the count
+                            // goes up by 4 slots. This step is not wrapped, so a second
+                            // OutOfMemoryException reaches the outer catch, and the entry is not
+                            // registered.
+                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
+                            end = (delegate*<void>*)((byte*)grown.ToPointer() + ((byte*)end - (byte*)begin));
+                            begin = (delegate*<void>*)grown.ToPointer();
+                            *__pexit_list_size = *__pexit_list_size + 4;
+                        }
+                    }
+                    *end = func;
+                    end++;
+                    registered = func;
+                    *__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
+                    *__ponexitend_e = (delegate*<void>*)EncodePointer(end);
+                }
+                catch (OutOfMemoryException)
+                {
+                }
+            }
+            finally
+            {
+                // The lock is released in finally so an exception during growth cannot leave the
+                // Monitor held.
+                TryExitLock();
+            }
+            if (registered != null)
+            {
+                return 0;
+            }
+        }
+        return -1;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe int _initatexit_m()
+    {
+        int result = 0;
+        if (InitializeLock())
+        {
+            // Starts a 128-byte table with 32 slots of 4 bytes, so begin equals end and the table
+            // is empty. Returns 0 when the lock cannot be created, and then no table exists.
+            IntPtr table = Marshal.AllocHGlobal(128);
+            oe = (delegate*<void>*)EncodePointer(table.ToPointer());
+            of = oe;
+            od = 32u;
+            result = 1;
+        }
+        return result;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe int _initatexit_app_domain()
+    {
+        // Unlike _initatexit_m, this always returns 1, even when the lock is not created and the
+        // table is left unset.
+        if (InitializeLock())
+        {
+            IntPtr table = Marshal.AllocHGlobal(128);
+            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(table.ToPointer());
+            __onexitend_app_domain = __onexitbegin_app_domain;
+            __exit_list_size_app_domain = 32u;
+        }
+        return 1;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [DebuggerStepThrough]
+    internal static ModuleHandle GetModuleHandle()
+    {
+        return typeof(d.ThisModule).Module.ModuleHandle;
+    }
+
+
+    //------------------------------------------------------------------------------------------
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe delegate*<void*> ResolveFunction(delegate*<void*> methodToken)
+    {
+        IntPtr entry;
+        RuntimeMethodHandle method;
+        ModuleHandle module = GetModuleHandle();
+        // The function pointer's value is used as a metadata method token of this module and
+        // resolved to its native entry point.
+        method = module.ResolveMethodHandle((int)methodToken);
+        entry = method.GetFunctionPointer();
+        return (delegate*<void*>)entry.ToPointer();
+    }
+
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Drawing;
+using System.Drawing.Printing;
+
+class XPrintImage
+{
+    /// <summary>
+    /// PrintPage reads the image path from this static field. It holds the last path set by any
+    /// instance.
+    /// </summary>
+    public static string m_stImageName = null;
+
+    // Реализация
+    public XPrintImage()
+    {
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe public bool PrintImage(tWString *stImageName, tWString *stPrinterName)
+    {
+        PrintDocument pd = null;
+        string stPrinter;
+
+        try
+        {
+            stPrinter = new string(stPrinterName->GetWString());
+            m_stImageName = new string(stImageName->GetWString());
+
+            pd = new PrintDocument();
+            pd.PrintPage += new PrintPageEventHandler(PrintPage);
+            // An empty name keeps the default printer. An unknown name returns false before
+            // anything is printed.
+            if (string.IsNullOrEmpty(stPrinter) == false)
+            {
+                pd.PrinterSettings.PrinterName = stPrinter;
+                if (pd.PrinterSettings.IsValid == false)
+                    return false;
+            }
+            pd.Print();
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+    public void PrintPage(object o, PrintPageEventArgs e)
+    {
+        Image img = null;
+
+        try
+        {
+            // Any load or draw error is swallowed, so a missing file prints a blank page and
+            // PrintImage still returns true.
+            img = Image.FromFile(m_stImageName);
+            PointF loc = new PointF(0f, 0f);
+            // Drawn once at the page's top-left at its own size. HasMorePages stays false, so one
+            // page is printed.
+            e.Graphics.DrawImage(img, loc);
+            img.Dispose();
+
+        }
+        catch (Exception)
+        {
+
+        }
+    }
+}
