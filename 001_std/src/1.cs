@@ -24,12 +24,12 @@ internal class _SWFastReportNet
 	{
 		// The native wide string is copied into a managed string before the call, so the report
 		// keeps no pointer into native memory.
-		m_Report.SetFileName(new string(Module1.ajm(stFileName)));
+		m_Report.SetFileName(new string(stFileName->GetWString()));
 	}
 
 	public unsafe void AddDataSetForDesign(tWString* stDataSetName, tWString* stColumns)
 	{
-		m_Report.AddDataSetForDesign(new string(Module1.ajm(stDataSetName)), new string(Module1.ajm(stColumns)));
+		m_Report.AddDataSetForDesign(new string(stDataSetName->GetWString()), new string(stColumns->GetWString()));
 	}
 
 	public void Show()
@@ -39,12 +39,12 @@ internal class _SWFastReportNet
 
 	public unsafe void Save(tWString* stFileName, int iExportFormatType)
 	{
-		m_Report.Save(new string(Module1.ajm(stFileName)), iExportFormatType);
+		m_Report.Save(new string(stFileName->GetWString()), iExportFormatType);
 	}
 
 	public unsafe void Print(tWString* stPrinterName, int iCopies)
 	{
-		m_Report.Print(new string(Module1.ajm(stPrinterName)), iCopies);
+		m_Report.Print(new string(stPrinterName->GetWString()), iCopies);
 	}
 
 	public void Design()
@@ -64,15 +64,141 @@ internal struct tWString
 	[SpecialName]
 	public static unsafe void CopyFrom(tWString* h, tWString* p)
 	{
-		Module1.ane(h, p);
+		Module1.zb(h, p);
 	}
 
 	[SpecialName]
 	public static unsafe void Release(tWString* h)
 	{
-		Module1.amb(h);
+		Module1.zc(h);
+	}
+
+	public unsafe char* GetWString()
+	{
+		fixed (tWString* self = &this)
+		{
+			return *(char**)((byte*)self + 8);
+		}
 	}
 }
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+internal struct tAString
+{
+	public unsafe uint Len()
+	{
+		fixed (tAString* self = &this)
+		{
+			return Module1.Len(self);
+		}
+	}
+
+	public unsafe sbyte* GetAString()
+	{
+		fixed (tAString* self = &this)
+		{
+			return *(sbyte**)((byte*)self + 8);
+		}
+	}
+}
+
+[NativeCppClass]
+internal struct tDecimal
+{
+	internal decimal m_Value;
+
+	public double GetDouble()
+	{
+		return (double)m_Value;
+	}
+
+	public void SetDouble(double dValue)
+	{
+		m_Value = (decimal)dValue;
+	}
+}
+
+[NativeCppClass]
+internal struct XContext { }
+
+[NativeCppClass]
+internal struct tErrorHandler { }
+
+[NativeCppClass]
+internal struct tDateTime { }
+
+[NativeCppClass]
+internal struct XPosObject { }
+
+[NativeCppClass]
+internal struct XFRObject
+{
+	internal enum XFRCheckType { }
+
+	internal enum XFRVatType { }
+
+	internal enum XFRTaxationType { }
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 288)]
+[NativeCppClass]
+internal struct XPosAtol10 { }
+
+[StructLayout(LayoutKind.Sequential, Size = 280)]
+[NativeCppClass]
+internal struct XPosFP510 { }
+
+[NativeCppClass]
+internal struct XPrinterObject { }
+
+[NativeCppClass]
+internal struct XCashControlObject { }
+
+[NativeCppClass]
+internal struct _CashControlInterfaceObject { }
+
+[NativeCppClass]
+internal struct _iobuf { }
+
+[NativeCppClass]
+internal struct _RTL_CRITICAL_SECTION { }
+
+[NativeCppClass]
+internal struct _s__ThrowInfo { }
+
+[NativeCppClass]
+internal struct _EXCEPTION_POINTERS { }
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+internal struct _GUID { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct aw { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct db { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct di { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct dj { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct dl { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct dw { }
+
+internal enum __enative_startup_state { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [DebugInfoInPDB]
@@ -127,6 +253,40 @@ internal struct tDataBox
 
 namespace std
 {
+[NativeCppClass]
+internal struct exception { }
+
+[NativeCppClass]
+internal struct dm { }
+
+[NativeCppClass]
+internal struct dn { }
+
+[NativeCppClass]
+internal struct dk { }
+
+[NativeCppClass]
+internal struct dp
+{
+	[NativeCppClass]
+	internal struct _Node { }
+}
+
+[NativeCppClass]
+internal struct dr { }
+
+[NativeCppClass]
+internal struct dh { }
+
+[NativeCppClass]
+internal struct da { }
+
+[NativeCppClass]
+internal struct ds { }
+
+[NativeCppClass]
+internal struct dt { }
+
 [MiscellaneousBits(64)]
 [DebugInfoInPDB]
 [NativeCppClass]
@@ -183,8 +343,42 @@ internal struct ValueSlotE
 }
 }
 
-namespace b
+namespace d
 {
+internal static class Progress
+{
+	internal enum State { }
+}
+
+internal class ModuleLoadException : Exception
+{
+	public ModuleLoadException(string message) : base(message)
+	{
+	}
+
+	public ModuleLoadException(string message, Exception innerException) : base(message, innerException)
+	{
+	}
+}
+
+internal class ModuleLoadExceptionHandlerException : ModuleLoadException
+{
+	public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException) : base(message, innerException)
+	{
+		NestedException = nestedException;
+	}
+
+	public Exception NestedException { get; }
+}
+
+internal class ThisModule
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct LanguageSupport { }
+
 internal class ModuleUninitializer : System.Collections.Stack
 {
 	[System.Security.SecuritySafeCritical]

@@ -37,10 +37,10 @@ internal partial class Module1
     internal static uint __exit_list_size_app_domain;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+    internal static unsafe void** __onexitbegin_app_domain;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* __onexitend_app_domain;
+    internal static unsafe void** __onexitend_app_domain;
 
     [FixedAddressValueType]
     internal static unsafe void* lockHandle;
@@ -67,92 +67,93 @@ internal partial class Module1
     public static extern unsafe void* EncodePointer(void* Ptr);
 
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe sbyte* xl(tAString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe sbyte* xm(tAString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe char* xn(tWString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe char* xo(tWString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tDecimal* xp(tDecimal* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tDecimal* xp(tDecimal* p0, int p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tDecimal* xp(tDecimal* p0, double p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void xq(tDecimal* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void xr(tErrorHandler* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tDateTime* xs(tDateTime* p0, int p1, int p2);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void xt(tDateTime* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint Pos(sbyte p0, tAString* p1, uint p2);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint Pos(sbyte* p0, tAString* p1, uint p2);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* @new(uint p0);
+    internal static unsafe void* @new(uint p0)
+    {
+        return Marshal.AllocHGlobal((int)p0).ToPointer();
+    }
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* LocalFree(void* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int fclose(_iobuf* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern int HMS2Time(uint p0, uint p1, uint p2);
@@ -189,46 +190,53 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void xz(XPosObject* p0, int p1, tWString* p2);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int ya(tWString* p0);
+    internal static unsafe int ya(tWString* p0)
+    {
+        // The port number is the run of digits that ends the name: "COM3" gives 3.
+        Match number = Regex.Match(new string(p0->GetWString()), "\\d+$");
+        return number.Success ? int.Parse(number.Value) : 0;
+    }
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int WStrCmp(tWString* p0, tWString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tAString* Sub(tAString* p0, tAString* p1, uint p2, uint p3);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tAString* yb(tAString* p0, tAString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tAString* yb(tAString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void yc(tAString* p0);
+    internal static unsafe void yc(tAString* p0)
+    {
+        delete(*(void**)((byte*)p0 + 8));
+        *(int*)p0 = 0;
+        *(sbyte**)((byte*)p0 + 8) = null;
+    }
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void yd(tAString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tAString* ye(tAString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tAString* yf(tAString* p0, tAString* p1);
@@ -237,10 +245,20 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe XFRObject* yg(XFRObject* p0);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern unsafe bool yh(XFRObject* p0, tWString* p1);
+    internal static unsafe bool yh(XFRObject* p0, tWString* p1)
+    {
+        // A device id is "PORT:BAUD", e.g. "COM3:115200".
+        Match id = Regex.Match(new string(p1->GetWString()), "^\\D*(\\d+):(\\d+)$");
+        if (!id.Success || int.Parse(id.Groups[2].Value) <= 0)
+        {
+            return false;
+        }
+        *(int*)((byte*)p0 + 112) = int.Parse(id.Groups[1].Value);
+        *(int*)((byte*)p0 + 132) = int.Parse(id.Groups[2].Value);
+        return true;
+    }
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -292,9 +310,11 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern unsafe bool yr(XFRObject* p0, tDecimal* p1);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void ys(XFRObject* p0);
+    internal static unsafe void ys(XFRObject* p0)
+    {
+        *(int*)((byte*)p0 + 8) = NotSupportedError;
+    }
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -308,193 +328,217 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern void _com_issue_error(int p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void delete(void* p0);
+    internal static unsafe void delete(void* p0)
+    {
+        Marshal.FreeHGlobal(new IntPtr(p0));
+    }
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void yv(void* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe _iobuf* fopen(sbyte* p0, sbyte* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern int DMY2Date(uint p0, uint p1, uint p2);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* yw(tErrorHandler* p0, tWString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void yx(tErrorHandler* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int DecCmp(tDecimal* p0, tDecimal* p1);
+    internal static unsafe int DecCmp(tDecimal* p0, tDecimal* p1)
+    {
+        return decimal.Compare(p0->m_Value, p1->m_Value);
+    }
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe sbyte* fgets(sbyte* p0, int p1, _iobuf* p2);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* Trim(tWString* p0, tWString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tAString* Trim(tAString* p0, tAString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* yy(tDecimal* p0, tWString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe double yz(tDecimal* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tDecimal* za(tDecimal* p0, tDecimal* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int atoi(sbyte* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe sbyte* strstr(sbyte* p0, sbyte* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, char* p2, tWString* p3);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, char* p3);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, tWString* p3);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zb(tWString* p0, uint p1, sbyte* p2, uint p3);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zb(tWString* p0, sbyte* p1, uint p2);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zb(tWString* p0, tAString* p1, uint p2);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0, char* p1);
+    internal static unsafe tWString* zb(tWString* p0, char* p1)
+    {
+        int length = 0;
+        while (p1 != null && p1[length] != '\0')
+        {
+            length++;
+        }
+        char* buffer = (char*)@new((uint)(length + 1) * 2u);
+        Buffer.MemoryCopy(p1, buffer, length * 2, length * 2);
+        buffer[length] = '\0';
+        *(int*)p0 = length;
+        *(char**)((byte*)p0 + 8) = buffer;
+        return p0;
+    }
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0, tWString* p1);
+    internal static unsafe tWString* zb(tWString* p0, tWString* p1)
+    {
+        return zb(p0, p1->GetWString());
+    }
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zz(tWString* p0, tWString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zb(tWString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void zc(tWString* p0);
+    internal static unsafe void zc(tWString* p0)
+    {
+        delete(*(void**)((byte*)p0 + 8));
+        *(int*)p0 = 0;
+        *(char**)((byte*)p0 + 8) = null;
+    }
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void zd(tWString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int ze(tWString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tAString* zf(tWString* p0, tAString* p1, uint p2);
+    internal static unsafe tAString* zf(tWString* p0, tAString* p1, uint p2)
+    {
+        byte[] bytes = System.Text.Encoding.GetEncoding((int)p2).GetBytes(new string(p0->GetWString()));
+        sbyte* buffer = (sbyte*)@new((uint)bytes.Length + 1u);
+        Marshal.Copy(bytes, 0, new IntPtr(buffer), bytes.Length);
+        buffer[bytes.Length] = 0;
+        *(int*)p1 = bytes.Length;
+        *(sbyte**)((byte*)p1 + 8) = buffer;
+        return p1;
+    }
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zg(tWString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zh(tWString* p0, tWString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* aaa(tWString* p0, tWString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zi(tWString* p0, char* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zi(tWString* p0, tWString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void zj(tDateTime* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern unsafe bool zk(tDateTime* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern int __CxxQueryExceptionSize();
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __CxxDetectRethrow(void* p0);
@@ -516,7 +560,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern unsafe bool zo(XFRObject* p0, XFRObject.XFRCheckType p1, XFRObject.XFRTaxationType p2, tDecimal* p3, tDecimal* p4, tDecimal* p5, tDecimal* p6, tDecimal* p7, tDecimal* p8, tDecimal* p9, tDecimal* p10, tDecimal* p11, tDecimal* p12, tDecimal* p13, [MarshalAs(UnmanagedType.U1)] bool p14, [MarshalAs(UnmanagedType.U1)] bool p15, tWString* p16, tDateTime* p17);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
@@ -525,37 +569,37 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void zp(XPrinterObject* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tDecimal* ot(tDecimal* p0, tDecimal* p1, tDecimal* p2);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tDecimal* zq(tDecimal* p0, tDecimal* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void Date2DMY(int p0, uint* p1, uint* p2, uint* p3);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zb(tWString* p0, uint p1, char* p2);
@@ -564,47 +608,47 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void zr(XCashControlObject* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe std.exception* zs(std.exception* p0, std.exception* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe std.exception* zs(std.exception* p0, sbyte** p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void zt(std.exception* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* Sub(tWString* p0, tWString* p1, uint p2, uint p3);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, [MarshalAs(UnmanagedType.U2)] char p3);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* zu(tWString* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int _wtoi(char* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe tWString* FExt(tWString* p0, tWString* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void zv(sbyte* p0);
@@ -613,7 +657,7 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* _getFiberPtrId();
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void _amsg_exit(int p0);
@@ -622,22 +666,22 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern void __security_init_cookie();
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void Sleep(uint p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void _cexit();
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void terminate();
@@ -987,7 +1031,7 @@ internal partial class Module1
         // Both strings are copied into managed strings and passed to Regex.Match. An invalid
         // pattern throws ArgumentException. A match anywhere in the line counts, since the pattern
         // is not anchored.
-        if (!Regex.Match(new string(xo(stLine)), new string(xo(stPattern))).Success)
+        if (!Regex.Match(new string(stLine->GetWString()), new string(stPattern->GetWString())).Success)
         {
             matched = 0;
         }
@@ -1640,7 +1684,7 @@ internal partial class Module1
 
     //------------------------------------------------------------------------------------------
     [SecurityCritical]
-    internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
+    internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, void*** __ponexitend_e, void*** __ponexitbegin_e)
     {
         // Registers func in the encoded exit table under the module lock. Returns 0 on success and
         // -1 when func is null, the lock is not created, or memory runs out. On any failure the
@@ -1656,8 +1700,8 @@ internal partial class Module1
             {
                 try
                 {
-                    delegate*<void>* begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
-                    delegate*<void>* end = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+                    void** begin = (void**)DecodePointer(*__ponexitbegin_e);
+                    void** end = (void**)DecodePointer(*__ponexitend_e);
                     int usedBytes = (int)((byte*)end - (byte*)begin);
                     // Grows the table once the used slots reach the capacity minus one. The size
                     // counts slots of 4 bytes each, so usedBytes >> 2 is the used slot count. For
@@ -1677,8 +1721,8 @@ internal partial class Module1
                             IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(currentBytes + growBytes)));
                             // end must be rebuilt from the new base using the saved byte offset,
                             // because ReAllocHGlobal may move the block.
-                            end = (delegate*<void>*)((byte*)grown.ToPointer() + usedBytes);
-                            begin = (delegate*<void>*)grown.ToPointer();
+                            end = (void**)((byte*)grown.ToPointer() + usedBytes);
+                            begin = (void**)grown.ToPointer();
                             uint size = *__pexit_list_size;
                             *__pexit_list_size = size + (512u < size ? 512u : size);
                         }
@@ -1689,16 +1733,16 @@ internal partial class Module1
                             // OutOfMemoryException reaches the outer catch, and the entry is not
                             // registered.
                             IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
-                            end = (delegate*<void>*)((byte*)grown.ToPointer() + ((byte*)end - (byte*)begin));
-                            begin = (delegate*<void>*)grown.ToPointer();
+                            end = (void**)((byte*)grown.ToPointer() + ((byte*)end - (byte*)begin));
+                            begin = (void**)grown.ToPointer();
                             *__pexit_list_size = *__pexit_list_size + 4;
                         }
                     }
-                    *end = func;
+                    *end = (void*)func;
                     end++;
                     registered = func;
-                    *__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
-                    *__ponexitend_e = (delegate*<void>*)EncodePointer(end);
+                    *__ponexitbegin_e = (void**)EncodePointer(begin);
+                    *__ponexitend_e = (void**)EncodePointer(end);
                 }
                 catch (OutOfMemoryException)
                 {
@@ -1728,7 +1772,7 @@ internal partial class Module1
             // Starts a 128-byte table with 32 slots of 4 bytes, so begin equals end and the table
             // is empty. Returns 0 when the lock cannot be created, and then no table exists.
             IntPtr table = Marshal.AllocHGlobal(128);
-            oe = (delegate*<void>*)EncodePointer(table.ToPointer());
+            oe = (void**)EncodePointer(table.ToPointer());
             of = oe;
             od = 32u;
             result = 1;
@@ -1747,7 +1791,7 @@ internal partial class Module1
         if (InitializeLock())
         {
             IntPtr table = Marshal.AllocHGlobal(128);
-            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(table.ToPointer());
+            __onexitbegin_app_domain = (void**)EncodePointer(table.ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
             __exit_list_size_app_domain = 32u;
         }
