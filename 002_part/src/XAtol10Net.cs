@@ -89,10 +89,13 @@ class XAtol10Net : IDisposable
         int iSessionNo = 0;
         bool bSessionOpen = false, bCheckOpen = false;
         int iSessionRecords = 0, iCheckNo = 0;
-        // GetStatus fills all five outputs, but only the session number is returned. The result is
-        // -1 when the status read fails.
+        // GetStatus fills all five outputs: the session-open state goes to bSessionOpenStatus and
+        // the session number is returned. The result is -1 when the status read fails.
         if (m_ATOL10.GetStatus(ref iSessionRecords, ref iSessionNo, ref bSessionOpen, ref iCheckNo, ref bCheckOpen))
+        {
+            *bSessionOpenStatus = bSessionOpen;
             return iSessionNo;
+        }
         return  -1;
     }
 
