@@ -30,6 +30,11 @@ public unsafe class RegisterTests
         Assert.Equal(118.00, atol.GetCheckSubTotal(&subTotal)->GetDouble(), 6);
         Assert.True(atol.CancelCheck());
         Assert.False(atol.GetCheckStatus());
+        Assert.True(atol.PrintString(&name, 1, true));
+        Assert.True(atol.PrintQRCode(&tea));
+        Assert.True(atol.PrintBarCode(&cake, 2));
+        Assert.True(atol.Cut());
+        Assert.True(atol.OpenDrawer());
         Assert.True(atol.PrintXReport());
         Assert.True(atol.CloseSession());
         Assert.Equal(1, atol.GetSessionNO(&sessionOpen));
