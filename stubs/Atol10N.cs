@@ -27,9 +27,9 @@ namespace Atol10_Net
             return true;
         }
 
-        public void PrintText(string stText, int iFontNumber, bool bDoubleWH)
+        public bool PrintText(string stText, int iFontNumber, bool bDoubleWH)
         {
-            Printed(stText);
+            return Printed(stText);
         }
     }
 }

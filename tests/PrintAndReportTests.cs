@@ -27,9 +27,11 @@ public unsafe class PrintAndReportTests
         string output = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
         DateTime before = DateTime.Now.AddSeconds(-1);
         tWString imageName = Native.Text(image), queue = Native.Text(Queue), unknown = Native.Text("NoSuchPrinter");
+        tWString missing = Native.Text(image + ".missing");
 
         Assert.True(new XPrintImage().PrintImage(&imageName, &queue));
         Assert.False(new XPrintImage().PrintImage(&imageName, &unknown));
+        Assert.False(new XPrintImage().PrintImage(&missing, &queue));
 
         string pdf = null;
         for (int i = 0; i < 60 && pdf == null; i++)

@@ -39,6 +39,10 @@ public unsafe class RegisterTests
         Assert.True(atol.CloseSession());
         Assert.Equal(1, atol.GetSessionNO(&sessionOpen));
         Assert.False(sessionOpen);
+
+        Atol10_Net.Atol10N previous = XAtol10Net.m_ATOL10;
+        new XAtol10Net();
+        Assert.False(previous.IsValid());
     }
 
     [Fact]
@@ -164,6 +168,8 @@ public unsafe class RegisterTests
 
         ecr.DisposeEcr();
         Assert.False(ecr.IsValid());
+        ecr.RegisterOperator(&text, &text);
+        Assert.False(ecr.OpenSession());
         Assert.False(ecr.CreditCash(&ten));
         Assert.False(ecr.OpenCheck(0u, &text, &text, &text));
         Assert.False(ecr.PrintString(&text));

@@ -1728,11 +1728,10 @@ internal partial class Module1
                         }
                         catch (OutOfMemoryException)
                         {
-                            // If the large growth fails, only 8 bytes are added, but the count
-                            // goes up by 4 slots. This step is not wrapped, so a second
-                            // OutOfMemoryException reaches the outer catch, and the entry is not
-                            // registered.
-                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
+                            // If the large growth fails, only 4 slots (16 bytes) are added. This
+                            // step is not wrapped, so a second OutOfMemoryException reaches the
+                            // outer catch, and the entry is not registered.
+                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(*__pexit_list_size * 4 + 16)));
                             end = (void**)((byte*)grown.ToPointer() + ((byte*)end - (byte*)begin));
                             begin = (void**)grown.ToPointer();
                             *__pexit_list_size = *__pexit_list_size + 4;

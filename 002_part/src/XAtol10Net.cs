@@ -15,7 +15,8 @@ class XAtol10Net : IDisposable
     //-------------------------инит и деинит------------------------
     public XAtol10Net()
     {
-        // Each construction replaces the shared device object with a new Atol10N.
+        // Each construction shuts down the shared device object and replaces it with a new Atol10N.
+        DisposeEcr();
         m_ATOL10 = new Atol10N();
     }
 
@@ -58,30 +59,31 @@ class XAtol10Net : IDisposable
     }
 
     /// <summary>
-    /// Needs the device object to exist, from the constructor or Init. There is no null check here,
-    /// nor in the session and report calls below.
+    /// Needs the device object, from the constructor or Init. Without it this does nothing and the
+    /// session and report calls below return false.
     /// </summary>
     unsafe public void RegisterOperator(tWString* stOperatorName, tWString* stINN)
     {
-        m_ATOL10.RegisterOperator(new string(stOperatorName->GetWString()), new string(stINN->GetWString()));
+        if (m_ATOL10 != null)
+            m_ATOL10.RegisterOperator(new string(stOperatorName->GetWString()), new string(stINN->GetWString()));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public bool OpenSession()
     {
-        return m_ATOL10.OpenSession();
+        return m_ATOL10 != null ? m_ATOL10.OpenSession() : false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public bool CloseSession()
     {
-        return m_ATOL10.CloseSession();
+        return m_ATOL10 != null ? m_ATOL10.CloseSession() : false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public bool PrintXReport()
     {
-        return m_ATOL10.PrintXReport();
+        return m_ATOL10 != null ? m_ATOL10.PrintXReport() : false;
     }
 
     unsafe public int GetSessionNO(bool *bSessionOpenStatus)
@@ -227,9 +229,7 @@ class XAtol10Net : IDisposable
         if (m_ATOL10 == null || m_ATOL10.IsValid() == false)
             return false;
 
-        // The device's result is discarded, so this returns true whenever the device is valid.
-        m_ATOL10.PrintText(new string(stText->GetWString()), iFontNumber, bDoubleWH);
-        return true;
+        return m_ATOL10.PrintText(new string(stText->GetWString()), iFontNumber, bDoubleWH);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]

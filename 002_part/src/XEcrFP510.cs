@@ -15,7 +15,8 @@ class XEcrFP510 : IDisposable
     //-------------------------инит и деинит------------------------
     public XEcrFP510()
     {
-        // Each construction replaces the shared device object with a new EcrFP510.
+        // Each construction shuts down the shared device object and replaces it with a new EcrFP510.
+        DisposeEcr();
         m_FP510 = new EcrFP510();
     }
 
@@ -53,30 +54,31 @@ class XEcrFP510 : IDisposable
     }
 
     /// <summary>
-    /// Needs the device object to exist. This method and the session and report calls below it have
-    /// no null check.
+    /// Needs the device object. Without it this does nothing and the session and report calls below
+    /// return false.
     /// </summary>
     unsafe public void RegisterOperator(tWString* stOperatorName, tWString* stINN)
     {
-        m_FP510.RegisterOperator(new string(stOperatorName->GetWString()), new string(stINN->GetWString()));
+        if (m_FP510 != null)
+            m_FP510.RegisterOperator(new string(stOperatorName->GetWString()), new string(stINN->GetWString()));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public bool OpenSession()
     {
-        return m_FP510.OpenSession();
+        return m_FP510 != null ? m_FP510.OpenSession() : false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public bool CloseSession()
     {
-        return m_FP510.CloseSession();
+        return m_FP510 != null ? m_FP510.CloseSession() : false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public bool PrintXReport()
     {
-        return m_FP510.PrintXReport();
+        return m_FP510 != null ? m_FP510.PrintXReport() : false;
     }
 
     public uint GetCheckNO()
@@ -183,7 +185,6 @@ class XEcrFP510 : IDisposable
         if (m_FP510 == null || m_FP510.IsValid() == false)
             return false;
 
-        // Unlike the Atol wrapper, this returns the device's own result from PrintText.
         return m_FP510.PrintText(new string(stText->GetWString()));
     }
 

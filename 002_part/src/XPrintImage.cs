@@ -43,6 +43,11 @@ class XPrintImage
         {
             return false;
         }
+        finally
+        {
+            if (pd != null)
+                pd.Dispose();
+        }
 
         return true;
     }
@@ -53,8 +58,6 @@ class XPrintImage
 
         try
         {
-            // Any load or draw error is swallowed, so a missing file prints a blank page and
-            // PrintImage still returns true.
             img = Image.FromFile(m_stImageName);
             PointF loc = new PointF(0f, 0f);
             // Drawn once at the page's top-left at its own size. HasMorePages stays false, so one
@@ -65,7 +68,8 @@ class XPrintImage
         }
         catch (Exception)
         {
-
+            // A load or draw error stops the print, and PrintImage returns false.
+            throw;
         }
     }
 }
