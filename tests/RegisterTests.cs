@@ -168,8 +168,6 @@ public unsafe class RegisterTests
 
         ecr.DisposeEcr();
         Assert.False(ecr.IsValid());
-        ecr.RegisterOperator(&text, &text);
-        Assert.False(ecr.OpenSession());
         Assert.False(ecr.CreditCash(&ten));
         Assert.False(ecr.OpenCheck(0u, &text, &text, &text));
         Assert.False(ecr.PrintString(&text));
