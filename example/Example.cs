@@ -75,8 +75,8 @@ static class Example
             Text(&text, device);
             opened = Module1.Fp510OpenDevice((XPosFP510*)pos, &text);
         }
-        aw* root = (aw*)((byte*)pos + 276);
-        IDisposable wrapper = model == "atol" ? (IDisposable)Module1.GetAtol10Net(root) : Module1.GetEcr((db*)root);
+        Atol10NetRoot* root = (Atol10NetRoot*)((byte*)pos + 276);
+        IDisposable wrapper = model == "atol" ? (IDisposable)Module1.GetAtol10Net(root) : Module1.GetEcr((EcrRoot*)root);
         int exitCode = 1;
         if (!opened)
         {
@@ -126,7 +126,7 @@ static class Example
         }
         else
         {
-            Module1.FreeEcrHandle((db*)root);
+            Module1.FreeEcrHandle((EcrRoot*)root);
         }
         Module1.delete(pos);
         return exitCode;

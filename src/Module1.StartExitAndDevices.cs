@@ -68,11 +68,11 @@ internal partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void vc(std.dr* p0);
+    internal static extern unsafe void vc(std._Tree_unchecked_const_iterator* p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void vd(std.dr* p0);
+    internal static extern unsafe void vd(std._Tree_unchecked_const_iterator* p0);
 
 
     //------------------------------------------------------------------------------------------
@@ -80,7 +80,7 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static unsafe void ModuleStart()
     {
-        d.LanguageSupport support;
+        CrtImplementationDetails.LanguageSupport support;
         ConstructLanguageSupport(&support);
         try
         {
@@ -93,7 +93,7 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static unsafe void wh(d.LanguageSupport* support)
+    internal static unsafe void wh(CrtImplementationDetails.LanguageSupport* support)
     {
         isDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
         if (isDefaultDomain)
@@ -138,7 +138,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool pg(XPosAtol10* pos)
     {
-        return GetAtol10Net((aw*)((byte*)pos + 276)).Init(*(int*)((byte*)pos + 112), *(int*)((byte*)pos + 132));
+        return GetAtol10Net((Atol10NetRoot*)((byte*)pos + 276)).Init(*(int*)((byte*)pos + 112), *(int*)((byte*)pos + 132));
     }
 
     internal static unsafe XPosFP510* rk(XPosFP510* memory)
@@ -159,7 +159,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool rp(XPosFP510* pos)
     {
-        return GetEcr((db*)((byte*)pos + 276)).Init(*(int*)((byte*)pos + 112), *(int*)((byte*)pos + 132));
+        return GetEcr((EcrRoot*)((byte*)pos + 276)).Init(*(int*)((byte*)pos + 112), *(int*)((byte*)pos + 132));
     }
 
 

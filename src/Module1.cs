@@ -16,22 +16,22 @@ internal partial class Module1
     internal static int uninitialized;
 
     [FixedAddressValueType]
-    internal static d.Progress.State perAppDomainState;
+    internal static CrtImplementationDetails.Progress.State perAppDomainState;
 
     [FixedAddressValueType]
     internal static bool isDefaultDomain;
 
     [FixedAddressValueType]
-    internal static d.Progress.State nativeState;
+    internal static CrtImplementationDetails.Progress.State nativeState;
 
     [FixedAddressValueType]
     internal static int initialized;
 
     [FixedAddressValueType]
-    internal static d.Progress.State vtablesState;
+    internal static CrtImplementationDetails.Progress.State vtablesState;
 
     [FixedAddressValueType]
-    internal static d.Progress.State perProcessState;
+    internal static CrtImplementationDetails.Progress.State perProcessState;
 
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
@@ -838,7 +838,7 @@ internal partial class Module1
     //------------------------------------------------------------------------------------------
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void FreeAtol10Handle(aw* root)
+    internal static unsafe void FreeAtol10Handle(Atol10NetRoot* root)
     {
         // The first 32-bit word of root holds a GCHandle value. Free releases it, and zeroing the
         // slot marks it as released.
@@ -851,7 +851,7 @@ internal partial class Module1
 
     //------------------------------------------------------------------------------------------
     [SecuritySafeCritical]
-    internal static unsafe XAtol10Net GetAtol10Net(aw* root)
+    internal static unsafe XAtol10Net GetAtol10Net(Atol10NetRoot* root)
     {
         // Returns the object behind the stored handle. The cast throws InvalidCastException if the
         // target is of another type.
@@ -863,7 +863,7 @@ internal partial class Module1
 
     //------------------------------------------------------------------------------------------
     [SecuritySafeCritical]
-    internal static unsafe XAtol10Net GetAtol10NetConst(aw* root)
+    internal static unsafe XAtol10Net GetAtol10NetConst(Atol10NetRoot* root)
     {
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
@@ -993,7 +993,7 @@ internal partial class Module1
     //------------------------------------------------------------------------------------------
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeEcrHandle(db* root)
+    internal static unsafe void FreeEcrHandle(EcrRoot* root)
     {
         // Frees the FP510 handle stored in the first word and then clears that word.
         nint handlePtr = new IntPtr(*(int*)root);
@@ -1005,7 +1005,7 @@ internal partial class Module1
 
     //------------------------------------------------------------------------------------------
     [SecuritySafeCritical]
-    internal static unsafe XEcrFP510 GetEcr(db* root)
+    internal static unsafe XEcrFP510 GetEcr(EcrRoot* root)
     {
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1015,7 +1015,7 @@ internal partial class Module1
 
     //------------------------------------------------------------------------------------------
     [SecuritySafeCritical]
-    internal static unsafe XEcrFP510 GetEcrConst(db* root)
+    internal static unsafe XEcrFP510 GetEcrConst(EcrRoot* root)
     {
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1047,7 +1047,7 @@ internal partial class Module1
     //------------------------------------------------------------------------------------------
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreePrintImageHandle(di* root)
+    internal static unsafe void FreePrintImageHandle(PrintImageRoot* root)
     {
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1058,7 +1058,7 @@ internal partial class Module1
 
     //------------------------------------------------------------------------------------------
     [SecuritySafeCritical]
-    internal static unsafe XPrintImage GetPrintImage(di* root)
+    internal static unsafe XPrintImage GetPrintImage(PrintImageRoot* root)
     {
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1067,7 +1067,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreePrintFileHandle(dj* root)
+    internal static unsafe void FreePrintFileHandle(PrintFileRoot* root)
     {
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1078,7 +1078,7 @@ internal partial class Module1
 
     //------------------------------------------------------------------------------------------
     [SecuritySafeCritical]
-    internal static unsafe XPrintFile GetPrintFile(dj* root)
+    internal static unsafe XPrintFile GetPrintFile(PrintFileRoot* root)
     {
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1089,7 +1089,7 @@ internal partial class Module1
     //------------------------------------------------------------------------------------------
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeSerialPortHandle(dl* root)
+    internal static unsafe void FreeSerialPortHandle(SerialPortRoot* root)
     {
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1100,7 +1100,7 @@ internal partial class Module1
 
     //------------------------------------------------------------------------------------------
     [SecuritySafeCritical]
-    internal static unsafe XSerialPort GetSerialPort(dl* root)
+    internal static unsafe XSerialPort GetSerialPort(SerialPortRoot* root)
     {
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1108,34 +1108,34 @@ internal partial class Module1
     }
 
 
-    internal static unsafe void DestroyPair(std.dm* pair)
+    internal static unsafe void DestroyPair(std.pair* pair)
     {
         zc((tWString*)((byte*)pair + 4));
     }
 
-    internal static unsafe std.dn* GetBegin(std.dk* tree, std.dn* result)
+    internal static unsafe std._Tree_iterator* GetBegin(std._Tree* tree, std._Tree_iterator* result)
     {
         *(int*)result = *(int*)((byte*)tree + 4);
         return result;
     }
 
-    internal static unsafe void EraseSubtree(std.dk* tree, std.dp._Node* _Rootnode)
+    internal static unsafe void EraseSubtree(std._Tree* tree, std._Tree_nod._Node* _Rootnode)
     {
-        std.dp._Node* node = _Rootnode;
+        std._Tree_nod._Node* node = _Rootnode;
         // A node whose flag at offset 33 is nonzero is the nil sentinel, so recursion stops there.
         // Only the left chain is walked iteratively, while right subtrees are erased recursively.
         if (*((sbyte*)((byte*)_Rootnode + 33)) == 0)
         {
-            std.dk* allocator = (std.dk*)((byte*)tree + 13);
+            std._Tree* allocator = (std._Tree*)((byte*)tree + 13);
             do
             {
                 // The right subtree is erased before the node is freed. The left link is read
                 // before the delete because the node memory is no longer valid afterwards.
-                EraseSubtree(tree, *(std.dp._Node**)((byte*)node + 8));
-                node = *(std.dp._Node**)node;
+                EraseSubtree(tree, *(std._Tree_nod._Node**)((byte*)node + 8));
+                node = *(std._Tree_nod._Node**)node;
                 // Destroys the string value at offset 16, which is the value pair at offset 12
                 // plus 4, before the node memory is released.
-                DestroyValue((std.dt*)allocator, (std.dm*)((byte*)_Rootnode + 12));
+                DestroyValue((std.value_allocator*)allocator, (std.pair*)((byte*)_Rootnode + 12));
                 delete((void*)_Rootnode);
                 _Rootnode = node;
             }
@@ -1143,96 +1143,96 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.dp._Node** RightmostLink(std.dk* tree)
+    internal static unsafe std._Tree_nod._Node** RightmostLink(std._Tree* tree)
     {
         // The head node is stored at offset 4 of the tree. Its right link at offset 8 holds the
         // rightmost node, and its parent link at offset 4 holds the root.
-        return (std.dp._Node**)(*(byte**)((byte*)tree + 4) + 8);
+        return (std._Tree_nod._Node**)(*(byte**)((byte*)tree + 4) + 8);
     }
 
-    internal static unsafe std.dp._Node** RootLink(std.dk* tree)
+    internal static unsafe std._Tree_nod._Node** RootLink(std._Tree* tree)
     {
-        return (std.dp._Node**)(*(byte**)((byte*)tree + 4) + 4);
+        return (std._Tree_nod._Node**)(*(byte**)((byte*)tree + 4) + 4);
     }
 
-    internal static unsafe int* NodeKey(std.dp._Node* _Pnode)
+    internal static unsafe int* NodeKey(std._Tree_nod._Node* _Pnode)
     {
         return (int*)((byte*)_Pnode + 12);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool KeyLess(std.da* comparer, int* _Left, int* _Right)
+    internal static unsafe bool KeyLess(std.less* comparer, int* _Left, int* _Right)
     {
         // Keys are ordered by plain signed int comparison.
         return (byte)(*_Left < *_Right ? 1 : 0) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IteratorEquals(std.dh* iterator, std.dh* _Right)
+    internal static unsafe bool IteratorEquals(std._Tree_const_iterator* iterator, std._Tree_const_iterator* _Right)
     {
         return (byte)(*(int*)iterator == *(int*)_Right ? 1 : 0) != 0;
     }
 
-    internal static unsafe std.dp._Node* IteratorNode(std.dr* iterator)
+    internal static unsafe std._Tree_nod._Node* IteratorNode(std._Tree_unchecked_const_iterator* iterator)
     {
-        return *(std.dp._Node**)iterator;
+        return *(std._Tree_nod._Node**)iterator;
     }
 
-    internal static unsafe sbyte* IsNilFlag(std.dp._Node* _Pnode)
+    internal static unsafe sbyte* IsNilFlag(std._Tree_nod._Node* _Pnode)
     {
         return (sbyte*)((byte*)_Pnode + 33);
     }
 
-    internal static unsafe std.dp._Node** LeftLink(std.dp._Node* _Pnode)
+    internal static unsafe std._Tree_nod._Node** LeftLink(std._Tree_nod._Node* _Pnode)
     {
-        return (std.dp._Node**)_Pnode;
+        return (std._Tree_nod._Node**)_Pnode;
     }
 
-    internal static unsafe std.dp._Node** ParentLink(std.dp._Node* _Pnode)
+    internal static unsafe std._Tree_nod._Node** ParentLink(std._Tree_nod._Node* _Pnode)
     {
-        return (std.dp._Node**)((byte*)_Pnode + 4);
+        return (std._Tree_nod._Node**)((byte*)_Pnode + 4);
     }
 
-    internal static unsafe std.dp._Node** RightLink(std.dp._Node* _Pnode)
+    internal static unsafe std._Tree_nod._Node** RightLink(std._Tree_nod._Node* _Pnode)
     {
-        return (std.dp._Node**)((byte*)_Pnode + 8);
+        return (std._Tree_nod._Node**)((byte*)_Pnode + 8);
     }
 
-    internal static unsafe void DeallocateNode(std.ds* allocator, std.dp._Node* _Ptr, uint count)
+    internal static unsafe void DeallocateNode(std.node_allocator* allocator, std._Tree_nod._Node* _Ptr, uint count)
     {
         delete((void*)_Ptr);
     }
 
-    internal static unsafe void DestroyValue(std.dt* _Alval, std.dm* _Pdest)
+    internal static unsafe void DestroyValue(std.value_allocator* _Alval, std.pair* _Pdest)
     {
         zc((tWString*)((byte*)_Pdest + 4));
     }
 
-    internal static unsafe int* PairKey(std.dm* _Val)
+    internal static unsafe int* PairKey(std.pair* _Val)
     {
         return (int*)_Val;
     }
 
-    internal static unsafe std.dh* Increment(std.dh* iterator)
+    internal static unsafe std._Tree_const_iterator* Increment(std._Tree_const_iterator* iterator)
     {
-        vc((std.dr*)iterator);
+        vc((std._Tree_unchecked_const_iterator*)iterator);
         return iterator;
     }
 
-    internal static unsafe std.dh* Decrement(std.dh* iterator)
+    internal static unsafe std._Tree_const_iterator* Decrement(std._Tree_const_iterator* iterator)
     {
-        vd((std.dr*)iterator);
+        vd((std._Tree_unchecked_const_iterator*)iterator);
         return iterator;
     }
 
-    internal static unsafe sbyte* NodeColor(std.dp._Node* _Pnode)
+    internal static unsafe sbyte* NodeColor(std._Tree_nod._Node* _Pnode)
     {
         return (sbyte*)((byte*)_Pnode + 32);
     }
 
-    internal static unsafe void ConstructPair(std.dt* _Alval, std.dm* _Pdest, std.dm* _Src)
+    internal static unsafe void ConstructPair(std.value_allocator* _Alval, std.pair* _Pdest, std.pair* _Src)
     {
-        std.dm* place = _Pdest;
+        std.pair* place = _Pdest;
         bool constructed = false;
         try
         {
@@ -1274,22 +1274,22 @@ internal partial class Module1
 
     internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
     {
-        throw new d.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage)
     {
-        throw new d.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
     {
-        throw new d.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterModuleUninitializer(EventHandler handler)
     {
-        d.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
 
@@ -1346,30 +1346,30 @@ internal partial class Module1
 
     internal static void ResetVtablesState()
     {
-        vtablesState = (d.Progress.State)0;
+        vtablesState = (CrtImplementationDetails.Progress.State)0;
     }
 
     internal static void ResetNativeState()
     {
-        nativeState = (d.Progress.State)0;
+        nativeState = (CrtImplementationDetails.Progress.State)0;
     }
 
     internal static void ResetPerProcessState()
     {
-        perProcessState = (d.Progress.State)0;
+        perProcessState = (CrtImplementationDetails.Progress.State)0;
     }
 
     internal static void ResetPerAppDomainState()
     {
-        perAppDomainState = (d.Progress.State)0;
+        perAppDomainState = (CrtImplementationDetails.Progress.State)0;
     }
 
 
     //------------------------------------------------------------------------------------------
     [SecurityCritical]
-    internal static unsafe void InitializeDefaultAppDomain(d.LanguageSupport* support)
+    internal static unsafe void InitializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* support)
     {
-        SetHandleTarget((dw*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetHandleTarget((StringRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         vt();
     }
 
@@ -1377,9 +1377,9 @@ internal partial class Module1
     //------------------------------------------------------------------------------------------
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void InitializeUninitializer(d.LanguageSupport* support)
+    internal static unsafe void InitializeUninitializer(CrtImplementationDetails.LanguageSupport* support)
     {
-        SetHandleTarget((dw*)support, "The C++ module failed to load during registration for the unload events.\n");
+        SetHandleTarget((StringRoot*)support, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(DomainUnload);
     }
 
@@ -1431,7 +1431,7 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void Cleanup(d.LanguageSupport* support, Exception innerException)
+    internal static unsafe void Cleanup(CrtImplementationDetails.LanguageSupport* support, Exception innerException)
     {
         try
         {
@@ -1451,16 +1451,16 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static unsafe d.LanguageSupport* ConstructLanguageSupport(d.LanguageSupport* support)
+    internal static unsafe CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* support)
     {
-        AllocHandle((dw*)support);
+        AllocHandle((StringRoot*)support);
         return support;
     }
 
     [SecurityCritical]
-    internal static unsafe void DestroyLanguageSupport(d.LanguageSupport* support)
+    internal static unsafe void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport* support)
     {
-        FreeHandle((dw*)support);
+        FreeHandle((StringRoot*)support);
     }
 
 
@@ -1468,7 +1468,7 @@ internal partial class Module1
     [SecurityCritical]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal static unsafe void Initialize(d.LanguageSupport* support)
+    internal static unsafe void Initialize(CrtImplementationDetails.LanguageSupport* support)
     {
         // The increment sits in a constrained finally so that a thread abort cannot land between
         // counting and setting counted. Cleanup then decrements only what was actually counted.
@@ -1476,7 +1476,7 @@ internal partial class Module1
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            SetHandleTarget((dw*)support, "The C++ module failed to load.\n");
+            SetHandleTarget((StringRoot*)support, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
@@ -1498,7 +1498,7 @@ internal partial class Module1
             }
             // The handle target holds the message of the last stage that was entered, so the
             // thrown message names where loading failed.
-            ThrowModuleLoadException(GetHandleTarget((dw*)support), ex);
+            ThrowModuleLoadException(GetHandleTarget((StringRoot*)support), ex);
         }
     }
 
@@ -1506,7 +1506,7 @@ internal partial class Module1
     //------------------------------------------------------------------------------------------
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static unsafe dw* AllocHandle(dw* root)
+    internal static unsafe StringRoot* AllocHandle(StringRoot* root)
     {
         // Allocates an empty normal handle and stores it as a 32-bit int in the first word of
         // root. This layout assumes a 32-bit process, and the Get and Set helpers read it back the
@@ -1520,7 +1520,7 @@ internal partial class Module1
     //------------------------------------------------------------------------------------------
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeHandle(dw* root)
+    internal static unsafe void FreeHandle(StringRoot* root)
     {
         // Frees the handle and then zeroes the slot, so the stored value is not reused as a freed
         // handle.
@@ -1534,7 +1534,7 @@ internal partial class Module1
     //------------------------------------------------------------------------------------------
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe dw* SetHandleTarget(dw* root, string t)
+    internal static unsafe StringRoot* SetHandleTarget(StringRoot* root, string t)
     {
         // Replaces the handle's target in place, and the root keeps the same handle value.
         nint handlePtr = new IntPtr(*(int*)root);
@@ -1546,7 +1546,7 @@ internal partial class Module1
 
     //------------------------------------------------------------------------------------------
     [SecuritySafeCritical]
-    internal static unsafe string GetHandleTarget(dw* root)
+    internal static unsafe string GetHandleTarget(StringRoot* root)
     {
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1802,7 +1802,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetModuleHandle()
     {
-        return typeof(d.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
 

@@ -123,27 +123,27 @@ internal struct _GUID { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct aw { }
+internal struct Atol10NetRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct db { }
+internal struct EcrRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct di { }
+internal struct PrintImageRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct dj { }
+internal struct PrintFileRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct dl { }
+internal struct SerialPortRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct dw { }
+internal struct StringRoot { }
 
 internal enum __enative_startup_state { }
 

@@ -12,7 +12,7 @@ public unsafe class DeviceObjectTests
     public void AtolOpensByPortNameAndReopensWithTheRememberedPort()
     {
         XPosAtol10* pos = (XPosAtol10*)Module1.CreatePosAtol10();
-        aw* root = (aw*)((byte*)pos + 276);
+        Atol10NetRoot* root = (Atol10NetRoot*)((byte*)pos + 276);
         tWString port = Native.Text("COM3"), noPort = Native.Text("COM");
         XAtol10Net atol = Module1.GetAtol10Net(root);
 
@@ -37,7 +37,7 @@ public unsafe class DeviceObjectTests
     public void Fp510OpensByDeviceIdAndSetsTheOpenedFlag()
     {
         XPosFP510* pos = (XPosFP510*)Module1.CreatePosFP510FN();
-        db* root = (db*)((byte*)pos + 276);
+        EcrRoot* root = (EcrRoot*)((byte*)pos + 276);
         tWString id = Native.Text("COM2:9600"), noPort = Native.Text("COM:9600"), noBaud = Native.Text("COM2:0"), port = Native.Text("COM4");
         XEcrFP510 ecr = Module1.GetEcr(root);
 
@@ -79,8 +79,8 @@ public unsafe class DeviceObjectTests
         Assert.False(Module1.Fp510PrintHeaderLines(ecr, 1, 2));
         Assert.Equal(0, Module1.Fp510NotSupportedValue(ecr));
 
-        Module1.FreeAtol10Handle((aw*)((byte*)atol + 276));
-        Module1.FreeEcrHandle((db*)((byte*)ecr + 276));
+        Module1.FreeAtol10Handle((Atol10NetRoot*)((byte*)atol + 276));
+        Module1.FreeEcrHandle((EcrRoot*)((byte*)ecr + 276));
         Module1.delete(atol);
         Module1.delete(ecr);
     }

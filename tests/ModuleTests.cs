@@ -31,7 +31,7 @@ public unsafe class ModuleTests
         Assert.True(Module1.IsLockCreated());
         Assert.True(Module1.oe != null && Module1.__onexitbegin_app_domain != null);
         Assert.Equal(32u, Module1.od);
-        Assert.Contains(d.ModuleUninitializer._ModuleUninitializer.Cast<EventHandler>(), handler => handler.Method.Name == "DomainUnload");
+        Assert.Contains(CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.Cast<EventHandler>(), handler => handler.Method.Name == "DomainUnload");
     }
 
     [Fact]

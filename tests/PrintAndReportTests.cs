@@ -72,7 +72,7 @@ public unsafe class PrintAndReportTests
     public void ARootGivesItsObjectAndIsFreed()
     {
         XPrintImage printImage = new XPrintImage();
-        di root;
+        PrintImageRoot root;
         *(int*)&root = GCHandle.ToIntPtr(GCHandle.Alloc(printImage)).ToInt32();
 
         Assert.Same(printImage, Module1.GetPrintImage(&root));

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-namespace d
+namespace CrtImplementationDetails
 {
 internal static class Progress
 {

@@ -7,35 +7,35 @@ namespace std
 internal struct exception { }
 
 [NativeCppClass]
-internal struct dm { }
+internal struct pair { }
 
 [NativeCppClass]
-internal struct dn { }
+internal struct _Tree_iterator { }
 
 [NativeCppClass]
-internal struct dk { }
+internal struct _Tree { }
 
 [NativeCppClass]
-internal struct dp
+internal struct _Tree_nod
 {
 	[NativeCppClass]
 	internal struct _Node { }
 }
 
 [NativeCppClass]
-internal struct dr { }
+internal struct _Tree_unchecked_const_iterator { }
 
 [NativeCppClass]
-internal struct dh { }
+internal struct _Tree_const_iterator { }
 
 [NativeCppClass]
-internal struct da { }
+internal struct less { }
 
 [NativeCppClass]
-internal struct ds { }
+internal struct node_allocator { }
 
 [NativeCppClass]
-internal struct dt { }
+internal struct value_allocator { }
 
 [MiscellaneousBits(64)]
 [DebugInfoInPDB]
