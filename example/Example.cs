@@ -50,7 +50,7 @@ static class Example
     {
         fixed (char* chars = value)
         {
-            Module1.zb(target, chars);
+            Module1.ConstructWString(target, chars);
         }
     }
 

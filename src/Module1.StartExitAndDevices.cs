@@ -8,15 +8,15 @@ using System.Security;
 //----------------------------------------------------------------------------------------------
 internal partial class Module1
 {
-    internal static bool nt;
+    internal static bool processInitialized;
 
-    internal static bool nv;
+    internal static bool nativeInitialized;
 
-    internal static bool nu;
+    internal static bool startupFlag;
 
-    internal static bool nz;
+    internal static bool startedNativeRuntime;
 
-    internal static int nw;
+    internal static int domainCount;
 
     internal static __enative_startup_state __native_startup_state;
 
@@ -24,29 +24,29 @@ internal partial class Module1
 
     internal static uint __native_vcclrit_reason = uint.MaxValue;
 
-    internal static unsafe void** oe;
+    internal static unsafe void** __onexitbegin_m;
 
-    internal static unsafe void** of;
+    internal static unsafe void** __onexitend_m;
 
-    internal static uint od;
+    internal static uint __exit_list_size_m;
 
-    // The last error code that ys records for an operation the device does not support.
+    // The last error code that SetNotSupportedError records for an operation the device does not support.
     internal const int NotSupportedError = 1;
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void all(tDataBox* p0, tDataBox* p1);
+    internal static extern unsafe void ConstructDataBox(tDataBox* p0, tDataBox* p1);
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void alm(tDataBox* p0);
+    internal static extern unsafe void DestroyDataBox(tDataBox* p0);
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void wg(uint p0);
+    internal static extern void ReleaseBStr(uint p0);
 
     [DllImport("KERNEL32.dll")]
     [SuppressUnmanagedCodeSecurity]
@@ -68,11 +68,11 @@ internal partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void vc(std._Tree_unchecked_const_iterator* p0);
+    internal static extern unsafe void IteratorIncrement(std._Tree_unchecked_const_iterator* p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void vd(std._Tree_unchecked_const_iterator* p0);
+    internal static extern unsafe void IteratorDecrement(std._Tree_unchecked_const_iterator* p0);
 
 
     //------------------------------------------------------------------------------------------
@@ -93,7 +93,7 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static unsafe void wh(CrtImplementationDetails.LanguageSupport* support)
+    internal static unsafe void InitializeAppDomain(CrtImplementationDetails.LanguageSupport* support)
     {
         isDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
         if (isDefaultDomain)
@@ -106,21 +106,21 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static void vt()
+    internal static void InitializeProcess()
     {
         _initatexit_m();
-        nt = true;
+        processInitialized = true;
     }
 
     [SecurityCritical]
-    internal static unsafe void wk()
+    internal static unsafe void UninitializeProcess()
     {
         ExitDefaultDomain(null);
     }
 
 
     //------------------------------------------------------------------------------------------
-    internal static unsafe XPosAtol10* pb(XPosAtol10* memory)
+    internal static unsafe XPosAtol10* Atol10Construct(XPosAtol10* memory)
     {
         Marshal.Copy(new byte[288], 0, new IntPtr(memory), 288);
         *(int*)((byte*)memory + 276) = GCHandle.ToIntPtr(GCHandle.Alloc(new XAtol10Net())).ToInt32();
@@ -128,20 +128,20 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool pe(XPosAtol10* pos, int iPort, int iBaudRate)
+    internal static unsafe bool Atol10Open(XPosAtol10* pos, int iPort, int iBaudRate)
     {
         *(int*)((byte*)pos + 112) = iPort;
         *(int*)((byte*)pos + 132) = iBaudRate;
-        return pg(pos);
+        return Atol10Reopen(pos);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool pg(XPosAtol10* pos)
+    internal static unsafe bool Atol10Reopen(XPosAtol10* pos)
     {
         return GetAtol10Net((Atol10NetRoot*)((byte*)pos + 276)).Init(*(int*)((byte*)pos + 112), *(int*)((byte*)pos + 132));
     }
 
-    internal static unsafe XPosFP510* rk(XPosFP510* memory)
+    internal static unsafe XPosFP510* Fp510Construct(XPosFP510* memory)
     {
         Marshal.Copy(new byte[280], 0, new IntPtr(memory), 280);
         *(int*)((byte*)memory + 276) = GCHandle.ToIntPtr(GCHandle.Alloc(new XEcrFP510())).ToInt32();
@@ -149,15 +149,15 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool rn(XPosFP510* pos, int iPort, int iBaudRate)
+    internal static unsafe bool Fp510Open(XPosFP510* pos, int iPort, int iBaudRate)
     {
         *(int*)((byte*)pos + 112) = iPort;
         *(int*)((byte*)pos + 132) = iBaudRate;
-        return rp(pos);
+        return Fp510Reopen(pos);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool rp(XPosFP510* pos)
+    internal static unsafe bool Fp510Reopen(XPosFP510* pos)
     {
         return GetEcr((EcrRoot*)((byte*)pos + 276)).Init(*(int*)((byte*)pos + 112), *(int*)((byte*)pos + 132));
     }
@@ -167,9 +167,9 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe int _atexit_m(delegate*<void> func)
     {
-        fixed (uint* size = &od)
-        fixed (void*** end = &of)
-        fixed (void*** begin = &oe)
+        fixed (uint* size = &__exit_list_size_m)
+        fixed (void*** end = &__onexitend_m)
+        fixed (void*** begin = &__onexitbegin_m)
         {
             return _atexit_helper(func, size, end, begin);
         }
@@ -178,7 +178,7 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe void _exit_callback()
     {
-        RunExitTable(ref oe, ref of);
+        RunExitTable(ref __onexitbegin_m, ref __onexitend_m);
     }
 
     [SecurityCritical]
@@ -212,19 +212,19 @@ internal partial class Module1
 
     //------------------------------------------------------------------------------------------
     [SecurityCritical]
-    internal static unsafe void wx(object value)
+    internal static unsafe void AllocLockHandle(object value)
     {
         lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
     }
 
     [SecurityCritical]
-    internal static unsafe object wy()
+    internal static unsafe object GetLockObject()
     {
         return lockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(lockHandle)).Target;
     }
 
     [SecurityCritical]
-    internal static unsafe void wz()
+    internal static unsafe void FreeLockHandle()
     {
         GCHandle.FromIntPtr(new IntPtr(lockHandle)).Free();
         lockHandle = null;

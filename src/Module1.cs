@@ -133,9 +133,9 @@ internal partial class Module1
     internal static extern unsafe uint Pos(sbyte* p0, tAString* p1, uint p2);
 
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe void* @new(uint p0)
+    internal static unsafe void* @new(uint size)
     {
-        return Marshal.AllocHGlobal((int)p0).ToPointer();
+        return Marshal.AllocHGlobal((int)size).ToPointer();
     }
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
@@ -191,10 +191,10 @@ internal partial class Module1
     internal static extern unsafe void xz(XPosObject* p0, int p1, tWString* p2);
 
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe int ya(tWString* p0)
+    internal static unsafe int PortNumber(tWString* stPortName)
     {
         // The port number is the run of digits that ends the name: "COM3" gives 3.
-        Match number = Regex.Match(new string(p0->GetWString()), "\\d+$");
+        Match number = Regex.Match(new string(stPortName->GetWString()), "\\d+$");
         return number.Success ? int.Parse(number.Value) : 0;
     }
 
@@ -219,11 +219,11 @@ internal partial class Module1
     internal static extern unsafe tAString* yb(tAString* p0);
 
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe void yc(tAString* p0)
+    internal static unsafe void DestroyAString(tAString* text)
     {
-        delete(*(void**)((byte*)p0 + 8));
-        *(int*)p0 = 0;
-        *(sbyte**)((byte*)p0 + 8) = null;
+        delete(*(void**)((byte*)text + 8));
+        *(int*)text = 0;
+        *(sbyte**)((byte*)text + 8) = null;
     }
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
@@ -247,16 +247,16 @@ internal partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool yh(XFRObject* p0, tWString* p1)
+    internal static unsafe bool ParseDeviceId(XFRObject* pos, tWString* stDevID)
     {
         // A device id is "PORT:BAUD", e.g. "COM3:115200".
-        Match id = Regex.Match(new string(p1->GetWString()), "^\\D*(\\d+):(\\d+)$");
+        Match id = Regex.Match(new string(stDevID->GetWString()), "^\\D*(\\d+):(\\d+)$");
         if (!id.Success || int.Parse(id.Groups[2].Value) <= 0)
         {
             return false;
         }
-        *(int*)((byte*)p0 + 112) = int.Parse(id.Groups[1].Value);
-        *(int*)((byte*)p0 + 132) = int.Parse(id.Groups[2].Value);
+        *(int*)((byte*)pos + 112) = int.Parse(id.Groups[1].Value);
+        *(int*)((byte*)pos + 132) = int.Parse(id.Groups[2].Value);
         return true;
     }
 
@@ -311,9 +311,9 @@ internal partial class Module1
     internal static extern unsafe bool yr(XFRObject* p0, tDecimal* p1);
 
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe void ys(XFRObject* p0)
+    internal static unsafe void SetNotSupportedError(XFRObject* pos)
     {
-        *(int*)((byte*)p0 + 8) = NotSupportedError;
+        *(int*)((byte*)pos + 8) = NotSupportedError;
     }
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -329,9 +329,9 @@ internal partial class Module1
     internal static extern void _com_issue_error(int p0);
 
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe void delete(void* p0)
+    internal static unsafe void delete(void* memory)
     {
-        Marshal.FreeHGlobal(new IntPtr(p0));
+        Marshal.FreeHGlobal(new IntPtr(memory));
     }
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
@@ -360,9 +360,9 @@ internal partial class Module1
     internal static extern unsafe void yx(tErrorHandler* p0);
 
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe int DecCmp(tDecimal* p0, tDecimal* p1)
+    internal static unsafe int DecCmp(tDecimal* left, tDecimal* right)
     {
-        return decimal.Compare(p0->m_Value, p1->m_Value);
+        return decimal.Compare(left->m_Value, right->m_Value);
     }
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
@@ -408,53 +408,53 @@ internal partial class Module1
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, char* p2, tWString* p3);
+    internal static extern unsafe tWString* ConstructWString(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, char* p2, tWString* p3);
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, char* p3);
+    internal static extern unsafe tWString* ConstructWString(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, char* p3);
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, tWString* p3);
+    internal static extern unsafe tWString* ConstructWString(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, tWString* p3);
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0, uint p1, sbyte* p2, uint p3);
+    internal static extern unsafe tWString* ConstructWString(tWString* p0, uint p1, sbyte* p2, uint p3);
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0, sbyte* p1, uint p2);
+    internal static extern unsafe tWString* ConstructWString(tWString* p0, sbyte* p1, uint p2);
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0, tAString* p1, uint p2);
+    internal static extern unsafe tWString* ConstructWString(tWString* p0, tAString* p1, uint p2);
 
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe tWString* zb(tWString* p0, char* p1)
+    internal static unsafe tWString* ConstructWString(tWString* text, char* chars)
     {
         int length = 0;
-        while (p1 != null && p1[length] != '\0')
+        while (chars != null && chars[length] != '\0')
         {
             length++;
         }
         char* buffer = (char*)@new((uint)(length + 1) * 2u);
-        Buffer.MemoryCopy(p1, buffer, length * 2, length * 2);
+        Buffer.MemoryCopy(chars, buffer, length * 2, length * 2);
         buffer[length] = '\0';
-        *(int*)p0 = length;
-        *(char**)((byte*)p0 + 8) = buffer;
-        return p0;
+        *(int*)text = length;
+        *(char**)((byte*)text + 8) = buffer;
+        return text;
     }
 
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe tWString* zb(tWString* p0, tWString* p1)
+    internal static unsafe tWString* ConstructWString(tWString* text, tWString* source)
     {
-        return zb(p0, p1->GetWString());
+        return ConstructWString(text, source->GetWString());
     }
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
@@ -465,14 +465,14 @@ internal partial class Module1
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0);
+    internal static extern unsafe tWString* ConstructWString(tWString* p0);
 
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe void zc(tWString* p0)
+    internal static unsafe void DestroyWString(tWString* text)
     {
-        delete(*(void**)((byte*)p0 + 8));
-        *(int*)p0 = 0;
-        *(char**)((byte*)p0 + 8) = null;
+        delete(*(void**)((byte*)text + 8));
+        *(int*)text = 0;
+        *(char**)((byte*)text + 8) = null;
     }
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
@@ -486,15 +486,15 @@ internal partial class Module1
     internal static extern unsafe int ze(tWString* p0);
 
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe tAString* zf(tWString* p0, tAString* p1, uint p2)
+    internal static unsafe tAString* ToAString(tWString* text, tAString* result, uint codePage)
     {
-        byte[] bytes = System.Text.Encoding.GetEncoding((int)p2).GetBytes(new string(p0->GetWString()));
+        byte[] bytes = System.Text.Encoding.GetEncoding((int)codePage).GetBytes(new string(text->GetWString()));
         sbyte* buffer = (sbyte*)@new((uint)bytes.Length + 1u);
         Marshal.Copy(bytes, 0, new IntPtr(buffer), bytes.Length);
         buffer[bytes.Length] = 0;
-        *(int*)p1 = bytes.Length;
-        *(sbyte**)((byte*)p1 + 8) = buffer;
-        return p1;
+        *(int*)result = bytes.Length;
+        *(sbyte**)((byte*)result + 8) = buffer;
+        return result;
     }
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
@@ -602,7 +602,7 @@ internal partial class Module1
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0, uint p1, char* p2);
+    internal static extern unsafe tWString* ConstructWString(tWString* p0, uint p1, char* p2);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -631,7 +631,7 @@ internal partial class Module1
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe tWString* zb(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, [MarshalAs(UnmanagedType.U2)] char p3);
+    internal static extern unsafe tWString* ConstructWString(tWString* p0, [MarshalAs(UnmanagedType.U1)] bool p1, tWString* p2, [MarshalAs(UnmanagedType.U2)] char p3);
 
     [DllImport("__Internal", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -736,14 +736,14 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Atol10OpenPort(XPosAtol10* pos, tWString* stPortName, int iBaudRate)
     {
-        return pe(pos, ya(stPortName), iBaudRate);
+        return Atol10Open(pos, PortNumber(stPortName), iBaudRate);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Atol10OpenLogical(XPosAtol10* pos, uint iLogicalNumber)
     {
-        // iLogicalNumber is ignored, and the open goes through pg with no arguments.
-        return pg(pos);
+        // iLogicalNumber is ignored, and the open goes through Atol10Reopen with no arguments.
+        return Atol10Reopen(pos);
     }
 
     internal static unsafe uint Atol10GetModelFlags(XPosAtol10* pos)
@@ -758,9 +758,9 @@ internal partial class Module1
 
     internal static unsafe int Atol10NotSupportedValue(XPosAtol10* pos)
     {
-        // ys is called on the object and 0 is returned as the placeholder value. Callers cannot
+        // SetNotSupportedError is called on the object and 0 is returned as the placeholder value. Callers cannot
         // tell this 0 from a real value without checking the object's state.
-        ys((XFRObject*)pos);
+        SetNotSupportedError((XFRObject*)pos);
         return 0;
     }
 
@@ -773,32 +773,32 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Atol10ContinuePrint(XPosAtol10* pos)
     {
-        // ys is called and false is returned because this operation is not supported on Atol10.
+        // SetNotSupportedError is called and false is returned because this operation is not supported on Atol10.
         // The same pattern is used by the other unsupported Atol10 and FP510 operations.
-        ys((XFRObject*)pos);
+        SetNotSupportedError((XFRObject*)pos);
         return false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Atol10EjectDocument(XPosAtol10* pos, [MarshalAs(UnmanagedType.U1)] bool bSlip)
     {
-        ys((XFRObject*)pos);
+        SetNotSupportedError((XFRObject*)pos);
         return false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Atol10PrintHeaderLines(XPosAtol10* pos, int FirstLineNumber, int LastLineNumber)
     {
-        ys((XFRObject*)pos);
+        SetNotSupportedError((XFRObject*)pos);
         return false;
     }
 
     internal static unsafe int Atol10CheckConnection(XPosAtol10* pos)
     {
         int connected;
-        // Connection is checked by reopening through pg. The result is 1 when connected and 0 when
+        // Connection is checked by reopening through Atol10Reopen. The result is 1 when connected and 0 when
         // not.
-        if (pg(pos))
+        if (Atol10Reopen(pos))
         {
             connected = 1;
         }
@@ -811,7 +811,7 @@ internal partial class Module1
 
     internal static unsafe XFRObject* CreatePosAtol10()
     {
-        // The object is constructed in 288 bytes from @new. If pb throws, the finally frees the
+        // The object is constructed in 288 bytes from @new. If Atol10Construct throws, the finally frees the
         // raw block. A null allocation returns null without constructing anything.
         XPosAtol10* memory = (XPosAtol10*)@new(288u);
         bool constructed = false;
@@ -820,7 +820,7 @@ internal partial class Module1
         {
             if (memory != null)
             {
-                pos = pb(memory);
+                pos = Atol10Construct(memory);
             }
             constructed = true;
         }
@@ -894,15 +894,15 @@ internal partial class Module1
     internal static unsafe bool Fp510OpenDevice(XPosFP510* pos, tWString* stDevID)
     {
         *((sbyte*)((byte*)pos + 272)) = 0;
-        // yh resolves the device id first. On failure the method returns false before rn is
+        // ParseDeviceId resolves the device id first. On failure the method returns false before Fp510Open is
         // called.
-        if (!yh((XFRObject*)pos, stDevID))
+        if (!ParseDeviceId((XFRObject*)pos, stDevID))
         {
             return false;
         }
-        // The port and baud rate are read from byte offsets 112 and 132, which yh has just filled
-        // in. The result of rn is kept in the opened flag.
-        byte opened = (byte)(rn(pos, *(int*)((byte*)pos + 112), *(int*)((byte*)pos + 132)) ? 1 : 0);
+        // The port and baud rate are read from byte offsets 112 and 132, which ParseDeviceId has just filled
+        // in. The result of Fp510Open is kept in the opened flag.
+        byte opened = (byte)(Fp510Open(pos, *(int*)((byte*)pos + 112), *(int*)((byte*)pos + 132)) ? 1 : 0);
         *((byte*)((byte*)pos + 272)) = opened;
         return opened != 0;
     }
@@ -910,14 +910,14 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Fp510OpenPort(XPosFP510* pos, tWString* stPortName, int iBaudRate)
     {
-        return rn(pos, ya(stPortName), iBaudRate);
+        return Fp510Open(pos, PortNumber(stPortName), iBaudRate);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Fp510OpenLogical(XPosFP510* pos, uint iLogicalNumber)
     {
-        // iLogicalNumber is ignored, and the open goes through rp with no arguments.
-        return rp(pos);
+        // iLogicalNumber is ignored, and the open goes through Fp510Reopen with no arguments.
+        return Fp510Reopen(pos);
     }
 
     internal static unsafe uint Fp510GetModelFlags(XPosFP510* pos)
@@ -933,7 +933,7 @@ internal partial class Module1
 
     internal static unsafe int Fp510NotSupportedValue(XPosFP510* pos)
     {
-        ys((XFRObject*)pos);
+        SetNotSupportedError((XFRObject*)pos);
         return 0;
     }
 
@@ -946,27 +946,27 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Fp510ContinuePrint(XPosFP510* pos)
     {
-        ys((XFRObject*)pos);
+        SetNotSupportedError((XFRObject*)pos);
         return false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Fp510EjectDocument(XPosFP510* pos, [MarshalAs(UnmanagedType.U1)] bool bSlip)
     {
-        ys((XFRObject*)pos);
+        SetNotSupportedError((XFRObject*)pos);
         return false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Fp510PrintHeaderLines(XPosFP510* pos, int FirstLineNumber, int LastLineNumber)
     {
-        ys((XFRObject*)pos);
+        SetNotSupportedError((XFRObject*)pos);
         return false;
     }
 
     internal static unsafe XFRObject* CreatePosFP510FN()
     {
-        // The FP510 object uses 280 bytes, which must match what rk expects. The memory is freed
+        // The FP510 object uses 280 bytes, which must match what Fp510Construct expects. The memory is freed
         // only when construction throws.
         XPosFP510* memory = (XPosFP510*)@new(280u);
         bool constructed = false;
@@ -975,7 +975,7 @@ internal partial class Module1
         {
             if (memory != null)
             {
-                pos = rk(memory);
+                pos = Fp510Construct(memory);
             }
             constructed = true;
         }
@@ -1110,7 +1110,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyPair(std.pair* pair)
     {
-        zc((tWString*)((byte*)pair + 4));
+        DestroyWString((tWString*)((byte*)pair + 4));
     }
 
     internal static unsafe std._Tree_iterator* GetBegin(std._Tree* tree, std._Tree_iterator* result)
@@ -1205,7 +1205,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyValue(std.value_allocator* _Alval, std.pair* _Pdest)
     {
-        zc((tWString*)((byte*)_Pdest + 4));
+        DestroyWString((tWString*)((byte*)_Pdest + 4));
     }
 
     internal static unsafe int* PairKey(std.pair* _Val)
@@ -1215,13 +1215,13 @@ internal partial class Module1
 
     internal static unsafe std._Tree_const_iterator* Increment(std._Tree_const_iterator* iterator)
     {
-        vc((std._Tree_unchecked_const_iterator*)iterator);
+        IteratorIncrement((std._Tree_unchecked_const_iterator*)iterator);
         return iterator;
     }
 
     internal static unsafe std._Tree_const_iterator* Decrement(std._Tree_const_iterator* iterator)
     {
-        vd((std._Tree_unchecked_const_iterator*)iterator);
+        IteratorDecrement((std._Tree_unchecked_const_iterator*)iterator);
         return iterator;
     }
 
@@ -1241,7 +1241,7 @@ internal partial class Module1
             if (_Pdest != null)
             {
                 *(int*)_Pdest = *(int*)_Src;
-                zb((tWString*)((byte*)_Pdest + 4), (tWString*)((byte*)_Src + 4));
+                ConstructWString((tWString*)((byte*)_Pdest + 4), (tWString*)((byte*)_Src + 4));
             }
             constructed = true;
         }
@@ -1320,13 +1320,13 @@ internal partial class Module1
     {
         // Returns true when the module is not yet initialized for its mode. The second branch also
         // needs the native startup state to be 0, meaning not started.
-        return (vp() && !nt) || (vq() && !nv && (int)__native_startup_state == 0);
+        return (vp() && !processInitialized) || (vq() && !nativeInitialized && (int)__native_startup_state == 0);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool GetStartupFlag()
     {
-        return nu;
+        return startupFlag;
     }
 
     internal static void ResetInitialized()
@@ -1370,7 +1370,7 @@ internal partial class Module1
     internal static unsafe void InitializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* support)
     {
         SetHandleTarget((StringRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        vt();
+        InitializeProcess();
     }
 
 
@@ -1393,16 +1393,16 @@ internal partial class Module1
     internal static unsafe int ExitDefaultDomain(void* cookie)
     {
         _exit_callback();
-        nt = false;
-        // The C runtime is torn down only if this module started it, and nz is cleared so the
+        processInitialized = false;
+        // The C runtime is torn down only if this module started it, and startedNativeRuntime is cleared so the
         // teardown cannot run twice.
-        if (nz)
+        if (startedNativeRuntime)
         {
             _cexit();
             __native_startup_state = (__enative_startup_state)0;
-            nz = false;
+            startedNativeRuntime = false;
         }
-        nv = false;
+        nativeInitialized = false;
         return 0;
     }
 
@@ -1415,13 +1415,13 @@ internal partial class Module1
         // again. A domain that never finished initialization does nothing here.
         if (initialized != 0 && Interlocked.Exchange(ref uninitialized, 1) == 0)
         {
-            // nw counts live domains. Only the domain that brings it to zero runs the process-wide
-            // step wk.
-            bool lastDomain = Interlocked.Decrement(ref nw) == 0;
+            // domainCount counts live domains. Only the domain that brings it to zero runs the process-wide
+            // step UninitializeProcess.
+            bool lastDomain = Interlocked.Decrement(ref domainCount) == 0;
             AppExitCallback();
             if (lastDomain)
             {
-                wk();
+                UninitializeProcess();
             }
         }
     }
@@ -1435,11 +1435,11 @@ internal partial class Module1
     {
         try
         {
-            bool lastDomain = Interlocked.Decrement(ref nw) == 0;
+            bool lastDomain = Interlocked.Decrement(ref domainCount) == 0;
             AppExitCallback();
             if (lastDomain)
             {
-                wk();
+                UninitializeProcess();
             }
         }
         catch (Exception nestedException)
@@ -1483,15 +1483,15 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref nw);
+                Interlocked.Increment(ref domainCount);
                 counted = true;
             }
-            wh(support);
+            InitializeAppDomain(support);
         }
         catch (Exception ex)
         {
             // Cleanup is skipped when the count was never taken, because it would otherwise push
-            // nw below its true value.
+            // domainCount below its true value.
             if (counted)
             {
                 Cleanup(support, ex);
@@ -1572,9 +1572,9 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe void SetLockObject(object value)
     {
-        // The raw handle is cleared before wx stores the new object.
+        // The raw handle is cleared before AllocLockHandle stores the new object.
         lockHandle = null;
-        wx(value);
+        AllocLockHandle(value);
     }
 
     [SecuritySafeCritical]
@@ -1583,7 +1583,7 @@ internal partial class Module1
     internal static bool IsLockCreated()
     {
         int created;
-        if (wy() == null)
+        if (GetLockObject() == null)
         {
             created = 0;
         }
@@ -1613,11 +1613,11 @@ internal partial class Module1
     internal static void ReleaseLockRef()
     {
         lockRefCount = lockRefCount - 1;
-        // When the count reaches zero the lock is released through wz. A further release without a
+        // When the count reaches zero the lock is released through FreeLockHandle. A further release without a
         // matching add drives the count negative.
         if (lockRefCount == 0)
         {
-            wz();
+            FreeLockHandle();
         }
     }
 
@@ -1625,14 +1625,14 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static void EnterLock()
     {
-        Monitor.Enter(wy());
+        Monitor.Enter(GetLockObject());
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static void ExitLock()
     {
-        Monitor.Exit(wy());
+        Monitor.Exit(GetLockObject());
     }
 
     [SecurityCritical]
@@ -1771,9 +1771,9 @@ internal partial class Module1
             // Starts a 128-byte table with 32 slots of 4 bytes, so begin equals end and the table
             // is empty. Returns 0 when the lock cannot be created, and then no table exists.
             IntPtr table = Marshal.AllocHGlobal(128);
-            oe = (void**)EncodePointer(table.ToPointer());
-            of = oe;
-            od = 32u;
+            __onexitbegin_m = (void**)EncodePointer(table.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size_m = 32u;
             result = 1;
         }
         return result;

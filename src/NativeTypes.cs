@@ -11,13 +11,13 @@ internal struct tWString
 	[SpecialName]
 	public static unsafe void CopyFrom(tWString* h, tWString* p)
 	{
-		Module1.zb(h, p);
+		Module1.ConstructWString(h, p);
 	}
 
 	[SpecialName]
 	public static unsafe void Release(tWString* h)
 	{
-		Module1.zc(h);
+		Module1.DestroyWString(h);
 	}
 
 	public unsafe char* GetWString()
@@ -172,7 +172,7 @@ internal struct BStrWrapper
 		uint num = *(uint*)h;
 		if (num != 0)
 		{
-			Module1.wg(num);
+			Module1.ReleaseBStr(num);
 			*(int*)h = 0;
 		}
 	}
@@ -188,12 +188,12 @@ internal struct tDataBox
 	[SpecialName]
 	public static unsafe void CopyFrom(tDataBox* h, tDataBox* p)
 	{
-		Module1.all(h, p);
+		Module1.ConstructDataBox(h, p);
 	}
 
 	[SpecialName]
 	public static unsafe void Release(tDataBox* h)
 	{
-		Module1.alm(h);
+		Module1.DestroyDataBox(h);
 	}
 }

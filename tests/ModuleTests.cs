@@ -27,10 +27,10 @@ public unsafe class ModuleTests
     {
         Assert.Equal(1, Module1.initialized);
         Assert.True(Module1.isDefaultDomain);
-        Assert.True(Module1.nt);
+        Assert.True(Module1.processInitialized);
         Assert.True(Module1.IsLockCreated());
-        Assert.True(Module1.oe != null && Module1.__onexitbegin_app_domain != null);
-        Assert.Equal(32u, Module1.od);
+        Assert.True(Module1.__onexitbegin_m != null && Module1.__onexitbegin_app_domain != null);
+        Assert.Equal(32u, Module1.__exit_list_size_m);
         Assert.Contains(CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.Cast<EventHandler>(), handler => handler.Method.Name == "DomainUnload");
     }
 
@@ -82,13 +82,13 @@ public unsafe class ModuleTests
         Module1.DomainUnload(null, EventArgs.Empty);
         Module1.DomainUnload(null, EventArgs.Empty);
         Assert.Equal(new[] { "first" }, ran);
-        Assert.False(Module1.nt);
+        Assert.False(Module1.processInitialized);
         Assert.False(Module1.IsLockCreated());
 
         // Back to the state the start left, for the process's own exit.
         Module1.uninitialized = 0;
-        Module1.nw++;
+        Module1.domainCount++;
         Module1._initatexit_app_domain();
-        Module1.vt();
+        Module1.InitializeProcess();
     }
 }

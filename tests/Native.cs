@@ -9,7 +9,7 @@ static unsafe class Native
         tWString text;
         fixed (char* chars = value)
         {
-            Module1.zb(&text, chars);
+            Module1.ConstructWString(&text, chars);
         }
         return text;
     }

@@ -37,14 +37,14 @@ public unsafe class NativeTextTests
     {
         tWString text = Native.Text("Чек 1");
         tAString bytes;
-        Module1.zf(&text, &bytes, 1251u);
+        Module1.ToAString(&text, &bytes, 1251u);
 
         byte[] read = new byte[bytes.Len()];
         Marshal.Copy((IntPtr)bytes.GetAString(), read, 0, read.Length);
         Assert.Equal(Encoding.GetEncoding(1251).GetBytes("Чек 1"), read);
         Assert.Equal(0, bytes.GetAString()[read.Length]);
 
-        Module1.yc(&bytes);
+        Module1.DestroyAString(&bytes);
         Assert.Equal(0u, bytes.Len());
     }
 }

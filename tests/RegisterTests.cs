@@ -52,7 +52,7 @@ public unsafe class RegisterTests
         tWString empty = Native.Text(""), tagText = Native.Text("AB");
         tDecimal one = Native.Number(1);
         tAString tag, noTag = default;
-        Module1.zf(&tagText, &tag, 1251u);
+        Module1.ToAString(&tagText, &tag, 1251u);
         atol.Init(3, 115200);
         atol.OpenSession();
         atol.OpenCheck(0u, &empty, &empty, &empty);
