@@ -122,7 +122,7 @@ internal partial class Module1
     //------------------------------------------------------------------------------------------
     internal static unsafe XPosAtol10* Atol10Construct(XPosAtol10* memory)
     {
-        Marshal.Copy(new byte[288], 0, new IntPtr(memory), 288);
+        Marshal.Copy(new byte[sizeof(XPosAtol10)], 0, new IntPtr(memory), sizeof(XPosAtol10));
         *(int*)((byte*)memory + 276) = GCHandle.ToIntPtr(GCHandle.Alloc(new XAtol10Net())).ToInt32();
         return memory;
     }
@@ -143,7 +143,7 @@ internal partial class Module1
 
     internal static unsafe XPosFP510* Fp510Construct(XPosFP510* memory)
     {
-        Marshal.Copy(new byte[280], 0, new IntPtr(memory), 280);
+        Marshal.Copy(new byte[sizeof(XPosFP510)], 0, new IntPtr(memory), sizeof(XPosFP510));
         *(int*)((byte*)memory + 276) = GCHandle.ToIntPtr(GCHandle.Alloc(new XEcrFP510())).ToInt32();
         return memory;
     }

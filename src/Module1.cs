@@ -713,24 +713,15 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool DecimalNotEqual(tDecimal* left, tDecimal* right)
     {
-        int result;
         // DecCmp returns 0 when equal, a negative value when left is smaller, and a positive value
         // when left is larger.
-        if (DecCmp(left, right) == 0)
-        {
-            result = 0;
-        }
-        else
-        {
-            result = 1;
-        }
-        return (byte)result != 0;
+        return DecCmp(left, right) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool DecimalLess(tDecimal* left, tDecimal* right)
     {
-        return (byte)(DecCmp(left, right) < 0 ? 1 : 0) != 0;
+        return DecCmp(left, right) < 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -795,25 +786,16 @@ internal partial class Module1
 
     internal static unsafe int Atol10CheckConnection(XPosAtol10* pos)
     {
-        int connected;
         // Connection is checked by reopening through Atol10Reopen. The result is 1 when connected and 0 when
         // not.
-        if (Atol10Reopen(pos))
-        {
-            connected = 1;
-        }
-        else
-        {
-            connected = 0;
-        }
-        return connected;
+        return Atol10Reopen(pos) ? 1 : 0;
     }
 
     internal static unsafe XFRObject* CreatePosAtol10()
     {
         // The object is constructed in 288 bytes from @new. If Atol10Construct throws, the finally frees the
         // raw block. A null allocation returns null without constructing anything.
-        XPosAtol10* memory = (XPosAtol10*)@new(288u);
+        XPosAtol10* memory = (XPosAtol10*)@new((uint)sizeof(XPosAtol10));
         bool constructed = false;
         XPosAtol10* pos = null;
         try
@@ -828,7 +810,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)memory);
+                delete(memory);
             }
         }
         return (XFRObject*)pos;
@@ -887,13 +869,13 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool DecimalGreater(tDecimal* left, tDecimal* right)
     {
-        return (byte)(DecCmp(left, right) > 0 ? 1 : 0) != 0;
+        return DecCmp(left, right) > 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Fp510OpenDevice(XPosFP510* pos, tWString* stDevID)
     {
-        *((sbyte*)((byte*)pos + 272)) = 0;
+        *((byte*)pos + 272) = 0;
         // ParseDeviceId resolves the device id first. On failure the method returns false before Fp510Open is
         // called.
         if (!ParseDeviceId((XFRObject*)pos, stDevID))
@@ -903,7 +885,7 @@ internal partial class Module1
         // The port and baud rate are read from byte offsets 112 and 132, which ParseDeviceId has just filled
         // in. The result of Fp510Open is kept in the opened flag.
         byte opened = (byte)(Fp510Open(pos, *(int*)((byte*)pos + 112), *(int*)((byte*)pos + 132)) ? 1 : 0);
-        *((byte*)((byte*)pos + 272)) = opened;
+        *((byte*)pos + 272) = opened;
         return opened != 0;
     }
 
@@ -968,7 +950,7 @@ internal partial class Module1
     {
         // The FP510 object uses 280 bytes, which must match what Fp510Construct expects. The memory is freed
         // only when construction throws.
-        XPosFP510* memory = (XPosFP510*)@new(280u);
+        XPosFP510* memory = (XPosFP510*)@new((uint)sizeof(XPosFP510));
         bool constructed = false;
         XPosFP510* pos = null;
         try
@@ -983,7 +965,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)memory);
+                delete(memory);
             }
         }
         return (XFRObject*)pos;
@@ -1027,20 +1009,10 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool RegexIsMatched(tWString* stLine, tWString* stPattern)
     {
-        int matched;
         // Both strings are copied into managed strings and passed to Regex.Match. An invalid
         // pattern throws ArgumentException. A match anywhere in the line counts, since the pattern
         // is not anchored.
-        if (!Regex.Match(new string(stLine->GetWString()), new string(stPattern->GetWString())).Success)
-        {
-            matched = 0;
-        }
-        else
-        {
-            matched = 1;
-        }
-        bool result = matched != 0;
-        return result;
+        return Regex.Match(new string(stLine->GetWString()), new string(stPattern->GetWString())).Success;
     }
 
 
@@ -1164,13 +1136,13 @@ internal partial class Module1
     internal static unsafe bool KeyLess(std.less* comparer, int* _Left, int* _Right)
     {
         // Keys are ordered by plain signed int comparison.
-        return (byte)(*_Left < *_Right ? 1 : 0) != 0;
+        return *_Left < *_Right;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool IteratorEquals(std._Tree_const_iterator* iterator, std._Tree_const_iterator* _Right)
     {
-        return (byte)(*(int*)iterator == *(int*)_Right ? 1 : 0) != 0;
+        return *(int*)iterator == *(int*)_Right;
     }
 
     internal static unsafe std._Tree_nod._Node* IteratorNode(std._Tree_unchecked_const_iterator* iterator)
@@ -1299,8 +1271,7 @@ internal partial class Module1
     {
         // The GUID is rebuilt field by field: the first 4-byte field, two 2-byte fields, and then
         // 8 single bytes.
-        Guid result = new Guid((uint)(*(int*)guid), *(ushort*)((byte*)guid + 4), *(ushort*)((byte*)guid + 6), *(byte*)((byte*)guid + 8), *(byte*)((byte*)guid + 9), *(byte*)((byte*)guid + 10), *(byte*)((byte*)guid + 11), *(byte*)((byte*)guid + 12), *(byte*)((byte*)guid + 13), *(byte*)((byte*)guid + 14), *(byte*)((byte*)guid + 15));
-        return result;
+        return new Guid(*(uint*)guid, *(ushort*)((byte*)guid + 4), *(ushort*)((byte*)guid + 6), *((byte*)guid + 8), *((byte*)guid + 9), *((byte*)guid + 10), *((byte*)guid + 11), *((byte*)guid + 12), *((byte*)guid + 13), *((byte*)guid + 14), *((byte*)guid + 15));
     }
 
 
@@ -1582,16 +1553,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsLockCreated()
     {
-        int created;
-        if (GetLockObject() == null)
-        {
-            created = 0;
-        }
-        else
-        {
-            created = 1;
-        }
-        return (byte)created != 0;
+        return GetLockObject() != null;
     }
 
     [SecurityCritical]
@@ -1811,13 +1773,11 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe delegate*<void*> ResolveFunction(delegate*<void*> methodToken)
     {
-        IntPtr entry;
-        RuntimeMethodHandle method;
         ModuleHandle module = GetModuleHandle();
         // The function pointer's value is used as a metadata method token of this module and
         // resolved to its native entry point.
-        method = module.ResolveMethodHandle((int)methodToken);
-        entry = method.GetFunctionPointer();
+        RuntimeMethodHandle method = module.ResolveMethodHandle((int)methodToken);
+        IntPtr entry = method.GetFunctionPointer();
         return (delegate*<void*>)entry.ToPointer();
     }
 

@@ -117,7 +117,7 @@ class XAtol10Net : IDisposable
     public bool GetCheckStatus()
     {
         // True while a receipt is open on the device.
-        return !m_ATOL10.CheckIsClosed() ? true : false;
+        return !m_ATOL10.CheckIsClosed();
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -162,20 +162,20 @@ class XAtol10Net : IDisposable
         if (IsValid() == false)
             return false;
 
-        Array arrTag1162 = null;
+        byte[] arrTag1162 = null;
         // The first Int32 of the tAString structure is read as the tag length. When it is zero or
         // negative, null is passed as the tag 1162 bytes.
         int iLenTag = *(Int32*)stTag1162;
         if (iLenTag > 0)
         {
-            arrTag1162 = Array.CreateInstance(typeof(byte), (int)stTag1162->Len());
+            arrTag1162 = new byte[stTag1162->Len()];
             // Marshal.Copy throws if iLenTag is larger than the array sized by Len(), so the two
             // lengths must agree.
-            Marshal.Copy((IntPtr)stTag1162->GetAString(), (byte[])arrTag1162, 0, iLenTag);
+            Marshal.Copy((IntPtr)stTag1162->GetAString(), arrTag1162, 0, iLenTag);
         }
 
         return m_ATOL10.AddCheckLine(new string(stSectionID->GetWString()), new string(stCode->GetWString()), new string(stName->GetWString()), dAmount->GetDouble(), dPrice->GetDouble(), iTax, iPaymentTypeSign,
-            iPaymentItemSign, (byte[])arrTag1162, iSupplierSign, new string(stSupplierINN->GetWString()),
+            iPaymentItemSign, arrTag1162, iSupplierSign, new string(stSupplierINN->GetWString()),
             new string(stSupplierName->GetWString()), new string(stSupplierPhone->GetWString()));
     }
 

@@ -54,22 +54,12 @@ class XPrintImage
 
     public void PrintPage(object o, PrintPageEventArgs e)
     {
-        Image img = null;
-
-        try
-        {
-            img = Image.FromFile(m_stImageName);
-            PointF loc = new PointF(0f, 0f);
-            // Drawn once at the page's top-left at its own size. HasMorePages stays false, so one
-            // page is printed.
-            e.Graphics.DrawImage(img, loc);
-            img.Dispose();
-
-        }
-        catch (Exception)
-        {
-            // A load or draw error stops the print, and PrintImage returns false.
-            throw;
-        }
+        // A load or draw error stops the print, and PrintImage returns false.
+        Image img = Image.FromFile(m_stImageName);
+        PointF loc = new PointF(0f, 0f);
+        // Drawn once at the page's top-left at its own size. HasMorePages stays false, so one
+        // page is printed.
+        e.Graphics.DrawImage(img, loc);
+        img.Dispose();
     }
 }
