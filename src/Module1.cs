@@ -694,18 +694,18 @@ internal partial class Module1
 
 
     //------------------------------------------------------------------------------------------
-    internal static unsafe uint Len(tAString* S)
+    internal static unsafe uint Len(tAString* text)
     {
-        // The first 32-bit word of the string block holds its length. No null check is made, so S
+        // The first 32-bit word of the string block holds its length. No null check is made, so text
         // must be valid.
-        return (uint)(*(int*)S);
+        return (uint)(*(int*)text);
     }
 
 
     //------------------------------------------------------------------------------------------
-    internal static unsafe uint Len(tWString* S)
+    internal static unsafe uint Len(tWString* text)
     {
-        return (uint)(*(int*)S);
+        return (uint)(*(int*)text);
     }
 
 
@@ -1505,12 +1505,12 @@ internal partial class Module1
     //------------------------------------------------------------------------------------------
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe StringRoot* SetHandleTarget(StringRoot* root, string t)
+    internal static unsafe StringRoot* SetHandleTarget(StringRoot* root, string message)
     {
         // Replaces the handle's target in place, and the root keeps the same handle value.
         nint handlePtr = new IntPtr(*(int*)root);
         GCHandle handle = (GCHandle)handlePtr;
-        handle.Target = t;
+        handle.Target = message;
         return root;
     }
 
