@@ -948,8 +948,8 @@ internal partial class Module1
 
     internal static unsafe XFRObject* CreatePosFP510FN()
     {
-        // The FP510 object uses 280 bytes, which must match what Fp510Construct expects. The memory is freed
-        // only when construction throws.
+        // The FP510 object uses sizeof(XPosFP510), 280 bytes, the size Fp510Construct clears. The memory is
+        // freed only when construction throws.
         XPosFP510* memory = (XPosFP510*)@new((uint)sizeof(XPosFP510));
         bool constructed = false;
         XPosFP510* pos = null;
